@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace ValnoNex
+{
+    public partial class App : Application
+    {
+    }
+}
