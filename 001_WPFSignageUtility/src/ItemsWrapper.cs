@@ -4,6 +4,11 @@ using System.Collections.Generic;
 
 namespace WPF_SignageUtility
 {
+    public interface IItemsWrapper
+    {
+        IEnumerable Items { get; set; }
+    }
+
     public class ItemsWrapper : IItemsWrapper
     {
         public IEnumerable Items { get; set; }

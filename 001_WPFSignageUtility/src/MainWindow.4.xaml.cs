@@ -14,12 +14,6 @@ namespace WPF_SignageUtility
         #region Code division
 
         /// <summary>
-        /// This table holds the target items shown in the grid, together with the added Remove flag
-        /// per row.
-        /// </summary>
-        private System.Data.DataTable dtTargetBm;
-        
-        /// <summary>
         /// The table is fetched only while it has no rows. Once loaded, later calls keep the same
         /// table, so Remove ticks made in the grid survive.
         /// </summary>
@@ -518,7 +512,7 @@ namespace WPF_SignageUtility
                 this.RegisterName(canvas.Name, canvas);
             }
 
-            CV_Layout.Children.Clear();
+            cvLayout15.Children.Clear();
             cvLayout15.Children.Add(gd);
         }
 

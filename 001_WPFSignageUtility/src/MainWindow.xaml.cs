@@ -82,6 +82,10 @@ namespace WPF_SignageUtility
         private string tempSeq = string.Empty;
         private BackgroundWorker bwFileSwap = new BackgroundWorker();
         private Hashtable htFileSort = new Hashtable();
+        /// <summary>
+        /// This table holds the target items shown in the grid, together with the added Remove flag
+        /// per row.
+        /// </summary>
         private System.Data.DataTable dtTargetBm = new System.Data.DataTable();
 
         private BackgroundWorker bwTask_1 = new BackgroundWorker();
@@ -125,7 +129,7 @@ namespace WPF_SignageUtility
         private System.Data.DataTable dtLK = new System.Data.DataTable();
         private string UUIDType = string.Empty;
         private BackgroundWorker bwLang = new BackgroundWorker();
-        private Hashtable htCurrentMutiMsg = new Hashtable();
+        internal Hashtable htCurrentMutiMsg = new Hashtable();
         #endregion
 
 
@@ -134,6 +138,7 @@ namespace WPF_SignageUtility
         public MainWindow()
         {
             InitializeComponent();
+            HookUpEvents();
         }
 
 

@@ -10,7 +10,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Shapes;
 using WPF_SignageUtility.API;
-using WPF_SignageUtility.Model;
 using System.Xml;
 using System.Reflection;
 using System.IO;

@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace WPF_SignageUtility
+{
+    public partial class App : Application
+    {
+    }
+}
