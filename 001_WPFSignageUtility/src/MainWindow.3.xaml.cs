@@ -356,18 +356,11 @@ namespace WPF_SignageUtility
         #region #Bookmark
 
         /// <summary>
-        /// Hooks up the bookmark tab's handlers and loads its data. The bookmark grid is loaded
-        /// only while dtBmLoad has no rows.
+        /// Loads the bookmark tab's data. The bookmark grid is loaded only while dtBmLoad has no
+        /// rows.
         /// </summary>
         private void TabBm_Clicked(object sender, MouseButtonEventArgs e)
         {
-            // Passing true for handledEventsToo makes the handler run even after the text box has
-            // already marked MouseUp as handled.
-            tbBmUploadSample.AddHandler(UIElement.MouseUpEvent, new MouseButtonEventHandler(tbBmUploadSample_MouseUpEvent), true);
-            tbBmBatchPath.AddHandler(UIElement.MouseUpEvent, new MouseButtonEventHandler(tbBmBatchPath_MouseUpEvent), true);
-            BwGroupList.WorkerReportsProgress = true;
-            BwGroupList.DoWork += BwGroupList_DoWork;
-            BwGroupList.ProgressChanged += BwGroupList_ProgressChanged;
             DataTable dtLoad = new DataTable();
             dtLoad = CommonFunction.LoadDefaultSetting("Bookmark");
             // The default bookmark name is shown only when a saved default exists.

@@ -26,6 +26,11 @@ namespace WPF_SignageUtility
 
         public bool DeviceAddModify = false;
 
+        /// <summary>
+        /// The profile (System.ini [UUID]) that tasks, mail settings and defaults are stored under.
+        /// </summary>
+        public static string CurrentUUID = string.Empty;
+
         private NotifyIcon nfiTaskBar;
         private ContextMenuStrip cmsTaskBar;
         private ToolStripMenuItem tsmTaskBar;
@@ -109,6 +114,7 @@ namespace WPF_SignageUtility
         private int iMaxThread = 35;
         private int iCurrentThread = 0;
         private object locker = new object();
+        private object lockerTaskDel = new object();
         
         private ArrayList alTaskFail = new ArrayList();
         private System.Collections.Specialized.ListDictionary ltFilePath = new System.Collections.Specialized.ListDictionary();

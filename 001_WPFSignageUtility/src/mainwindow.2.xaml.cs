@@ -893,13 +893,6 @@ namespace WPF_SignageUtility
         /// <summary>TabGroup Tab Event </summary>  
         private void TabGroup_Clicked(object sender, MouseButtonEventArgs e)
         {
-            // The final true makes the handler run even when the control has already marked the
-            // mouse-up event as handled.
-            tbkGroupUploadSample.AddHandler(Label.MouseUpEvent, new MouseButtonEventHandler(this.tbkGroupUploadSample_MouseUpEvent), true);
-            tbGroupBatchPath.AddHandler(Label.MouseUpEvent, new MouseButtonEventHandler(this.tbGroupBatchPath_MouseUpEvent), true);
-            BwDeviceList.WorkerReportsProgress = true;
-            BwDeviceList.DoWork += new DoWorkEventHandler(BwDeviceList_DoWork);
-            BwDeviceList.ProgressChanged += new ProgressChangedEventHandler(BwDeviceList_ProgressChanged);
             DataTable dtResult = new DataTable();
             dtResult = CommonFunction.LoadDefaultSetting("Group");
             if (dtResult.Rows.Count > 0)
