@@ -527,7 +527,7 @@ namespace WPF_SignageUtility
             Grid gd = new Grid();
             gd.Name = "gdChannel17";
             gd.Width = width;
-            gd.Height = width;
+            gd.Height = height;
             // Both axes are cut into 4 equal parts. The ctwidth and ctheight values below repeat
             // the 4 directly, so changing these divisors alone does not resize the channel areas.
             int divHeight = 4;

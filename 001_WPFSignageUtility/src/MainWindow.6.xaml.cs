@@ -496,8 +496,20 @@ namespace WPF_SignageUtility
                 alBookmark.Add(dt.Rows[i]["BookmarkID"]);
             }
 
+            return GetBmIP(alBookmark);
+        }
+
+        /// <summary>
+        /// Collects the device IPs reachable from the given bookmark IDs, each listed once even if
+        /// several bookmarks reach it.
+        /// </summary>
+        public static ArrayList GetBmIP(ArrayList alBookmark)
+        {
+            String SQL = String.Empty;
+            ListDictionary ltParameter = new ListDictionary();
+
             ArrayList alResult = new ArrayList();
-            dt = new DataTable();
+            DataTable dt = new DataTable();
             for (int i = 0; i < alBookmark.Count; i++)
             {
                 SQL = String.Empty;

@@ -1,0 +1,106 @@
+using System.Collections.Specialized;
+using System.Data;
+using System.Windows;
+using MessageBox = System.Windows.MessageBox;
+
+namespace WPF_SignageUtility.Device
+{
+    /// <summary>
+    /// Edits one device, found by its AliasName and saved by its DeviceID, so the name can change.
+    /// </summary>
+    public partial class DeviceUpdate : Window
+    {
+        private MainWindow main;
+        private string aliasName;
+        private string deviceID = string.Empty;
+
+        public DeviceUpdate(string aliasName, MainWindow main)
+        {
+            InitializeComponent();
+            this.main = main;
+            this.aliasName = aliasName;
+        }
+
+        // Loaded rather than the constructor, because the caller calls Show() on the new window.
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            string sqlCMD = string.Empty;
+            sqlCMD += " select DeviceID, AliasName, IP, Port, Account, Password, Description ";
+            sqlCMD += " from c_device ";
+            sqlCMD += " where AliasName=@AliasName ";
+            ListDictionary DBPar = new ListDictionary { { "AliasName", aliasName } };
+            DataTable dt = API.DB.SelectDB(sqlCMD, DBPar);
+
+            if (dt.Rows.Count == 0)
+            {
+                ShowNotExist();
+                Close();
+                return;
+            }
+
+            deviceID = dt.Rows[0]["DeviceID"].ToString();
+            tbAliasName.Text = dt.Rows[0]["AliasName"].ToString();
+            tbIP.Text = dt.Rows[0]["IP"].ToString();
+            tbPort.Text = dt.Rows[0]["Port"].ToString();
+            tbAccount.Text = dt.Rows[0]["Account"].ToString();
+            pbPassword.Password = dt.Rows[0]["Password"].ToString();
+            tbDescription.Text = dt.Rows[0]["Description"].ToString();
+        }
+
+        private void btSave_Click(object sender, RoutedEventArgs e)
+        {
+            string strAliasName = tbAliasName.Text.Trim();
+            if (strAliasName.Length == 0)
+            {
+                if (main.htCurrentMutiMsg.Contains("M24")) MessageBox.Show(main.htCurrentMutiMsg["M24"].ToString());
+                else MessageBox.Show("Please fill out all the fields.");
+                return;
+            }
+
+            // The row may have been removed since this window opened.
+            string sqlCMD = string.Empty;
+            sqlCMD += " select DeviceID from c_device where DeviceID=@DeviceID ";
+            if (API.DB.SelectDB(sqlCMD, new ListDictionary { { "DeviceID", deviceID } }).Rows.Count == 0)
+            {
+                ShowNotExist();
+                Close();
+                return;
+            }
+
+            ListDictionary DBPar = new ListDictionary
+                {
+                    { "DeviceID", deviceID },
+                    { "AliasName", strAliasName },
+                    { "Description", tbDescription.Text },
+                    { "IP", tbIP.Text.Trim() },
+                    { "Port", tbPort.Text.Trim() },
+                    { "Account", tbAccount.Text },
+                    { "Password", pbPassword.Password }
+                };
+
+            sqlCMD = string.Empty;
+            sqlCMD += " update c_device set ";
+            sqlCMD += " AliasName=@AliasName, Description=@Description, IP=@IP, ";
+            sqlCMD += " Port=@Port, Account=@Account, Password=@Password ";
+            sqlCMD += " where DeviceID=@DeviceID; ";
+
+            if (API.DB.UpdateDB(sqlCMD, DBPar))
+            {
+                main.DeviceAddModify = true;
+                main.LoadDevInfo();
+                Close();
+            }
+        }
+
+        private void btCancel_Click(object sender, RoutedEventArgs e)
+        {
+            Close();
+        }
+
+        private void ShowNotExist()
+        {
+            if (main.htCurrentMutiMsg.Contains("M43")) MessageBox.Show(main.htCurrentMutiMsg["M43"].ToString());
+            else MessageBox.Show("This data is not exist from the database");
+        }
+    }
+}
