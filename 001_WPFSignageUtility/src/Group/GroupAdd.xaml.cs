@@ -8,12 +8,15 @@ namespace WPF_SignageUtility.Group
 {
     /// <summary>
     /// Adds one subgroup (c_group) and its devices (l_dev_group). An existing GroupName is
-    /// overwritten, as in the batch import.
+    /// overwritten, as in the batch import. GroupUpdate edits a subgroup in the same window.
     /// </summary>
     public partial class GroupAdd : Window
     {
         private MainWindow main;
         private DataTable dtDevice = new DataTable();
+        // The subgroup being edited (GroupUpdate): found by its name, saved by its GroupID.
+        private string groupName;
+        private string groupID = string.Empty;
 
         public GroupAdd(MainWindow main)
         {
@@ -30,13 +33,48 @@ namespace WPF_SignageUtility.Group
             dgDevice.ItemsSource = dtDevice.DefaultView;
         }
 
-        /// <summary> All devices, with an unticked Member column </summary>
+        protected GroupAdd(string groupName, MainWindow main)
+        {
+            InitializeComponent();
+            this.main = main;
+            this.groupName = groupName;
+            Title = "Edit Subgroup";
+            Loaded += Window_Loaded;
+        }
+
+        // Loaded rather than the constructor, because the caller calls Show() on the new window.
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            string sqlCMD = string.Empty;
+            sqlCMD += " select GroupID, GroupName, Description ";
+            sqlCMD += " from c_group ";
+            sqlCMD += " where GroupName=@GroupName ";
+            DataTable dt = API.DB.SelectDB(sqlCMD, new ListDictionary { { "GroupName", groupName } });
+
+            if (dt.Rows.Count == 0)
+            {
+                ShowNotExist();
+                Close();
+                return;
+            }
+
+            groupID = dt.Rows[0]["GroupID"].ToString();
+            tbName.Text = dt.Rows[0]["GroupName"].ToString();
+            tbDescription.Text = dt.Rows[0]["Description"].ToString();
+
+            dtDevice = LoadDevice();
+            dgDevice.ItemsSource = dtDevice.DefaultView;
+        }
+
+        /// <summary> All devices; Member is ticked for the devices of the edited subgroup </summary>
         private DataTable LoadDevice()
         {
             string sqlCMD = string.Empty;
-            sqlCMD += " select DeviceID, AliasName, IP ";
-            sqlCMD += " from c_device order by AliasName ";
-            DataTable dt = API.DB.SelectDB(sqlCMD, new ListDictionary());
+            sqlCMD += " select c.DeviceID, c.AliasName, c.IP, l.GroupID ";
+            sqlCMD += " from c_device c ";
+            sqlCMD += " left join l_dev_group l on l.DeviceID=c.DeviceID and l.GroupID=@GroupID ";
+            sqlCMD += " order by c.AliasName ";
+            DataTable dt = API.DB.SelectDB(sqlCMD, new ListDictionary { { "GroupID", groupID } });
 
             DataColumn dataCol = new DataColumn();
             dataCol.DataType = System.Type.GetType("System.Boolean");
@@ -46,7 +84,7 @@ namespace WPF_SignageUtility.Group
             dt.Columns.Add(dataCol);
             for (int i = 0; i < dt.Rows.Count; i++)
             {
-                dt.Rows[i]["Member"] = false;
+                dt.Rows[i]["Member"] = !(dt.Rows[i]["GroupID"] is System.DBNull);
             }
             return dt;
         }
@@ -61,6 +99,19 @@ namespace WPF_SignageUtility.Group
                 return;
             }
 
+            string sqlCMD = string.Empty;
+            if (groupID.Length > 0)
+            {
+                // The row may have been removed since this window opened.
+                sqlCMD += " select GroupID from c_group where GroupID=@GroupID ";
+                if (API.DB.SelectDB(sqlCMD, new ListDictionary { { "GroupID", groupID } }).Rows.Count == 0)
+                {
+                    ShowNotExist();
+                    Close();
+                    return;
+                }
+            }
+
             dgDevice.CommitEdit(DataGridEditingUnit.Row, true);
 
             ListDictionary DBPar = new ListDictionary
@@ -69,11 +120,21 @@ namespace WPF_SignageUtility.Group
                     { "Description", tbDescription.Text }
                 };
 
-            string sqlCMD = string.Empty;
-            sqlCMD += " insert into c_group set ";
-            sqlCMD += " GroupName=@GroupName, Description=@Description ";
-            sqlCMD += " on DUPLICATE key update ";
-            sqlCMD += " GroupName=@GroupName, Description=@Description; ";
+            sqlCMD = string.Empty;
+            if (groupID.Length == 0)
+            {
+                sqlCMD += " insert into c_group set ";
+                sqlCMD += " GroupName=@GroupName, Description=@Description ";
+                sqlCMD += " on DUPLICATE key update ";
+                sqlCMD += " GroupName=@GroupName, Description=@Description; ";
+            }
+            else
+            {
+                DBPar.Add("GroupID", groupID);
+                sqlCMD += " update c_group set ";
+                sqlCMD += " GroupName=@GroupName, Description=@Description ";
+                sqlCMD += " where GroupID=@GroupID; ";
+            }
             sqlCMD += " delete from l_dev_group ";
             sqlCMD += " where GroupID=(select GroupID from c_group where GroupName=@GroupName); ";
             for (int i = 0; i < dtDevice.Rows.Count; i++)
@@ -98,6 +159,12 @@ namespace WPF_SignageUtility.Group
         private void btCancel_Click(object sender, RoutedEventArgs e)
         {
             Close();
+        }
+
+        private void ShowNotExist()
+        {
+            if (main.htCurrentMutiMsg.Contains("M43")) MessageBox.Show(main.htCurrentMutiMsg["M43"].ToString());
+            else MessageBox.Show("This data is not exist from the database");
         }
     }
 }
