@@ -759,7 +759,7 @@ namespace WPF_SignageUtility
             htArg.Add("Files", alFile);
             htArg.Add("Folder", strFolder);
 
-            if (!BW_Exe.IsBusy) BW_Exe.RunWorkerAsync(htArg);
+            BW_Exe.RunWorkerAsync(htArg);
         }
 
         /// <summary>
@@ -809,26 +809,7 @@ namespace WPF_SignageUtility
 
                 XmlDocument xmlRec = new XmlDocument();
                 xmlRec.LoadXml(strRec);
-                Hashtable chOrderLayout = GetBCDChannelInfo(xmlRec);
-                string[] StringSeparators = { "," };
-                string[] OrderChannelInfo = chOrderLayout["Order"].ToString().Split(StringSeparators, StringSplitOptions.RemoveEmptyEntries);
-                string strSchedule = string.Empty;
-
-                for (int i = 1; i < OrderChannelInfo.Length + 1; i++)
-                {
-                    _layoutURL = string.Format("http://{0}/media/signage/update_schedule&channel={1}", strIP, i);
-                    XmlDocument xmlSchedule = new XmlDocument();
-                    XmlElement elSchedule = xmlSchedule.CreateElement("schedule");
-                    xmlSchedule.AppendChild(elSchedule);
-                    HttpAPI.UploadXML(_layoutURL, xmlSchedule);
-
-                    if (i == OrderChannelInfo.Length)
-                        strSchedule += i;
-                    else
-                        strSchedule += i + ",";
-                }
-
-                xmlRec = GetNewLayoutXML(xmlRec, strSchedule);
+                xmlRec = GetNewLayoutXML(xmlRec, ClearChannelSchedules(strIP, xmlRec));
                 sResult = HttpAPI.UploadXML(string.Format("http://{0}/cgi-bin/liveSync?setLocal", strIP), xmlRec);
                 if (!sResult.Contains("OK"))
                 {

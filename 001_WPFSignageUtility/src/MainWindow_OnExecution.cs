@@ -339,24 +339,7 @@ namespace WPF_SignageUtility
                     if (!string.IsNullOrEmpty(strRec))
                     {
                         xmlRec.LoadXml(strRec);
-                        Hashtable chOrderLayout = GetBCDChannelInfo(xmlRec);
-                        string[] StringSeparators = { "," };
-                        string[] OrderChannelInfo = chOrderLayout["Order"].ToString().Split(StringSeparators, StringSplitOptions.RemoveEmptyEntries);
-                        string strSchedule = string.Empty;
-
-                        for (int i = 1; i < OrderChannelInfo.Length + 1; i++)
-                        {
-                            _layoutURL = string.Format("http://{0}/media/signage/update_schedule&channel={1}", strIP, i);
-                            XmlDocument xmlSchedule = new XmlDocument();
-                            XmlElement elSchedule = xmlSchedule.CreateElement("schedule");
-                            xmlSchedule.AppendChild(elSchedule);
-                            HttpAPI.UploadXML(_layoutURL, xmlSchedule);
-
-                            if (i == OrderChannelInfo.Length + 1 - 1)
-                                strSchedule += i;
-                            else
-                                strSchedule += i + ",";
-                        }
+                        string strSchedule = ClearChannelSchedules(strIP, xmlRec);
 
                         string strReplaceLayout = string.Empty;
                         DataTable dt_layout = GetTaskInfo(TaskID);
@@ -568,6 +551,33 @@ namespace WPF_SignageUtility
             }
 
             iCurrentThread--;
+        }
+
+        /// <summary>
+        /// Sends an empty schedule to every channel in the device's current Order and returns the
+        /// new order "1,2,…,n" for the layout XML.
+        /// </summary>
+        private string ClearChannelSchedules(string strIP, XmlDocument xmlRec)
+        {
+            Hashtable chOrderLayout = GetBCDChannelInfo(xmlRec);
+            string[] StringSeparators = { "," };
+            string[] OrderChannelInfo = chOrderLayout["Order"].ToString().Split(StringSeparators, StringSplitOptions.RemoveEmptyEntries);
+            string strSchedule = string.Empty;
+
+            for (int i = 1; i < OrderChannelInfo.Length + 1; i++)
+            {
+                string _layoutURL = string.Format("http://{0}/media/signage/update_schedule&channel={1}", strIP, i);
+                XmlDocument xmlSchedule = new XmlDocument();
+                XmlElement elSchedule = xmlSchedule.CreateElement("schedule");
+                xmlSchedule.AppendChild(elSchedule);
+                HttpAPI.UploadXML(_layoutURL, xmlSchedule);
+
+                if (i == OrderChannelInfo.Length + 1 - 1)
+                    strSchedule += i;
+                else
+                    strSchedule += i + ",";
+            }
+            return strSchedule;
         }
 
         private DataTable GetFailHistory(string TaskID, ArrayList alBmIp)
