@@ -254,6 +254,7 @@ namespace WPF_SignageUtility
                     Stream objS = wc.OpenRead(uriString);
                     StreamReader objSR = new StreamReader(objS);
                     txtReturn = objSR.ReadToEnd();
+                    objSR.Close();
                 }
                 catch (WebException ex)
                 {
