@@ -666,10 +666,7 @@ namespace WPF_SignageUtility
                 }
                 else if (tpkTask.Text.Equals("This upload has been scheduled.")) //Scheduled
                 {
-                    // A scheduled task is also put into alTaskDoWork, which blocks the timer from
-                    // starting this slot.
                     pgbTask.Value = 0;
-                    alTaskDoWork.Add(i.ToString());
                 }
                 else
                 {
