@@ -511,10 +511,7 @@ namespace WPF_SignageUtility
             int nTd;
             if (int.TryParse(tbTd.Text, out nTd) && nTd > 0)
             {
-                lock (locker)
-                {
-                    iMaxThread = nTd;
-                }
+                iMaxThread = nTd;
             }
         }
 
@@ -543,6 +540,7 @@ namespace WPF_SignageUtility
             if (item == null) return;
             Layout = item.Content.ToString();
             RemoveWrapPanel();
+            RomoveCVFiles();
             CV_Layout.Children.Clear();
 
             // Row, column, row span and column span of each channel.
@@ -607,7 +605,7 @@ namespace WPF_SignageUtility
         /// </summary>
         private void BT_FilesAdd_Click(object sender, RoutedEventArgs e)
         {
-            // The channel lists are built from the current layout.
+            // The channel lists offer the channels picked on the current layout.
             if (string.IsNullOrEmpty(Layout))
             {
                 if (htCurrentMutiMsg.Contains("M39")) MessageBox.Show(htCurrentMutiMsg["M39"].ToString());
@@ -630,7 +628,6 @@ namespace WPF_SignageUtility
                 CV_Files.RegisterName("GD_Files", gd);
             }
 
-            int nCount = SettingChannelCount(Layout);
             foreach (string strPath in filePaths)
             {
                 gd.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
@@ -638,7 +635,7 @@ namespace WPF_SignageUtility
 
                 TextBox tb = new TextBox { Name = "tbFile_" + rowcount, Text = strPath, IsReadOnly = true, Width = 300, Margin = new Thickness(2) };
                 ComboBox cb = new ComboBox { Name = "cbChannel_" + rowcount, Width = 90, Margin = new Thickness(2) };
-                for (int i = 1; i < nCount + 1; i++) cb.Items.Add("Channel 0" + i.ToString());
+                foreach (string strChannel in GetChannelList()) cb.Items.Add(strChannel);
                 cb.SelectedIndex = 0;
                 Button bt = new Button { Name = "btFile_" + rowcount, Content = "Remove", Margin = new Thickness(2) };
                 bt.Click += btFile_Click;

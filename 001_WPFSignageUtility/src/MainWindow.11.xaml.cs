@@ -275,6 +275,9 @@ namespace WPF_SignageUtility
             if (e.Error == null)
             {
                 BindCurrentLang((string)e.Result);
+                // A language file can name the licence labels: they are recomputed from the licence data.
+                UpdateDgLK();
+                SurplusLK();
             }
             else
             {

@@ -78,6 +78,8 @@ namespace WPF_SignageUtility
                         {
                             LoadGroupInfo();
                             BindCurrentLang(cbMutiLang.Text);
+                            UpdateDgLK();
+                            SurplusLK();
                         }
                     }              
                     else
@@ -512,6 +514,8 @@ namespace WPF_SignageUtility
                         {
                             LoadBmInfo();
                             BindCurrentLang(cbMutiLang.Text);
+                            UpdateDgLK();
+                            SurplusLK();
                         }
                     }
                     else

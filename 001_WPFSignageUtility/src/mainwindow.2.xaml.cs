@@ -552,6 +552,8 @@ namespace WPF_SignageUtility
                             //Refresh Device List
                             LoadDevInfo();
                             BindCurrentLang(cbMutiLang.Text);
+                            UpdateDgLK();
+                            SurplusLK();
                         }
                     }
                     else
