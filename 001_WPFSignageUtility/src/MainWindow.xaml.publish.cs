@@ -828,6 +828,8 @@ namespace WPF_SignageUtility
             {
                 string SelectedValue = lbx.SelectedValue.ToString().Substring(lbx.SelectedValue.ToString().LastIndexOf(":") + 2, lbx.SelectedValue.ToString().Length - (lbx.SelectedValue.ToString().LastIndexOf(":") + 2));
                 htMail.Remove(SelectedValue);
+                ListDictionary lsParam = new ListDictionary { { "Mail", SelectedValue }, { "UUID", CurrentUUID } };
+                WPF_SignageUtility.API.DB.UpdateDB(" delete from c_mailgroup where Mail=@Mail and UUID=@UUID ", lsParam);
                 lbx.Items.RemoveAt(lbx.SelectedIndex);
             }
         }
