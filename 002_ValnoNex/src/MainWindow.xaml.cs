@@ -317,8 +317,8 @@ namespace ValnoNex
                                         dt = new DataTable();
                                     }
 
-                                    // Check if Hashtable objects contain items
-                                    if (htStaticHT.Count > 0 && htDisplayHT.Count > 0)
+                                    // Check if either Hashtable object contains items
+                                    if (htStaticHT.Count > 0 || htDisplayHT.Count > 0)
                                     {
                                         // Get ini file path and write data to text file
                                         string druitPath = GetProgramPos(sMultiLang + ".ini");
@@ -425,10 +425,9 @@ namespace ValnoNex
                     {
                         foreach (var key in ht.Keys)
                         {
-                            // The line takes the first key, in Hashtable enumeration order, whose
-                            // text appears anywhere in the line; the line is not split at '='
-                            // before comparing.
-                            if (line.Contains(key.ToString()))
+                            // The line takes the key that equals its own key, the text before its
+                            // first '=', trimmed.
+                            if (line.Contains("=") && line.Substring(0, line.IndexOf("=")).Trim().Equals(key.ToString()))
                             {
                                 value = ht[key].ToString();
                                 // The rebuilt line drops the original spacing and any text after
@@ -582,7 +581,7 @@ namespace ValnoNex
             }
             catch (Exception)
             {
-                System.Windows.Application.Current.Shutdown();
+                isSuccessful = false;
             }
 
             return isSuccessful;
