@@ -49,8 +49,10 @@ namespace WPF_WatchDog
             sProgramName = "Digital Signage Station";
             // The restart path is taken from the running instance, so the watched program must
             // already be running when this window starts. If it is not, the user is told and the
-            // window closes for real.
+            // window closes for real, with no timer or tray icon started.
             GetProgramPath(sProgramName);
+            if (bClose)
+                return;
             DetectProgram(sProgramName);
             vNotifyIcon();
         }
@@ -67,21 +69,35 @@ namespace WPF_WatchDog
         private void TimerDetect(object sender, EventArgs e)
         {
             // GetProcessesByName matches the process name without the ".exe" extension.
-            int processCount = Process.GetProcessesByName(sProgramName).Length;
-            if (processCount < 1)
+            Process[] processes = Process.GetProcessesByName(sProgramName);
+            int processCount = processes.Length;
+            try
             {
-                lvDetectHistory.Items.Add(DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss") + " ：   DSS crashd.");
-                Process.Start(sMainProgramPath);
-                lvDetectHistory.Items.Add(DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss") + " ：   DSS restarted.");
+                if (processCount < 1)
+                {
+                    lvDetectHistory.Items.Add(DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss") + " ：   DSS crashd.");
+                    Process.Start(sMainProgramPath)?.Dispose();
+                    lvDetectHistory.Items.Add(DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss") + " ：   DSS restarted.");
+                }
+                else if (!processes[0].Responding)
+                {
+                    lvDetectHistory.Items.Add(DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss") + " ：   DSS crashd.");
+                    // Only the first process with this name is killed and restarted, even if several
+                    // are running.
+                    processes[0].Kill();
+                    Process.Start(sMainProgramPath)?.Dispose();
+                    lvDetectHistory.Items.Add(DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss") + " ：   DSS restarted.");
+                }
             }
-            else if (!Process.GetProcessesByName(sProgramName)[0].Responding)
+            catch (Exception ex)
             {
-                lvDetectHistory.Items.Add(DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss") + " ：   DSS crashd.");
-                // Only the first process with this name is killed and restarted, even if several
-                // are running.
-                Process.GetProcessesByName(sProgramName)[0].Kill();
-                Process.Start(sMainProgramPath);
-                lvDetectHistory.Items.Add(DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss") + " ：   DSS restarted.");
+                // A failed restart is listed, and the next tick tries again.
+                lvDetectHistory.Items.Add(DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss") + " ：   " + ex.Message);
+            }
+            finally
+            {
+                foreach (Process process in processes)
+                    process.Dispose();
             }
         }
 
@@ -248,11 +264,12 @@ namespace WPF_WatchDog
                     if (inSection && line.Contains("="))
                     {
                         key = line.Substring(0, line.IndexOf("=")).Trim();
-                        // Each entry must read "key = value;". The value is the text between the
+                        // Each entry reads "key = value;". The value is the text between the
                         // first '=' and the first ';', trimmed, so "lbDetectHis = History;" gives
                         // key "lbDetectHis" and value "History". Anything after the ';' is
-                        // ignored.
-                        value = line.Substring(line.IndexOf("=") + 1, line.IndexOf(";") - (line.IndexOf("=") + 1)).Trim();
+                        // ignored; with no ';' after the '=', the value runs to the line's end.
+                        int valueEnd = line.IndexOf(";") < line.IndexOf("=") ? line.Length : line.IndexOf(";");
+                        value = line.Substring(line.IndexOf("=") + 1, valueEnd - (line.IndexOf("=") + 1)).Trim();
                         // On a duplicate key the first occurrence wins.
                         if (!result.Contains(key))
                             result.Add(key, value);
@@ -488,6 +505,7 @@ namespace WPF_WatchDog
                 row["TaskName"] = "";
                 row["WorkingFlow"] = "";
                 row["MailSSL"] = "";
+                result.Rows.Add(row);
             }
             return result;
         }
