@@ -622,15 +622,18 @@ namespace WPF_SignageUtility
             int i = 0;
             try
             {
-                System.IO.StreamReader objReader = new System.IO.StreamReader(FilePath);
-                while ((textline = objReader.ReadLine()) != null)
+                using (System.IO.StreamReader objReader = new System.IO.StreamReader(FilePath))
                 {
-                    if (textline.Contains("="))
+                    while ((textline = objReader.ReadLine()) != null)
                     {
-                        HeadString = textline.Substring(0, textline.IndexOf("=")).Trim();
-                        DataString = textline.Substring(textline.IndexOf("=") + 1, textline.IndexOf(";") - (textline.IndexOf("=") + 1)).Trim();
-                        RT.Add(HeadString, DataString);
-                        i++;
+                        if (textline.Contains("="))
+                        {
+                            HeadString = textline.Substring(0, textline.IndexOf("=")).Trim();
+                            int iEnd = textline.IndexOf(";") < textline.IndexOf("=") ? textline.Length : textline.IndexOf(";");
+                            DataString = textline.Substring(textline.IndexOf("=") + 1, iEnd - (textline.IndexOf("=") + 1)).Trim();
+                            RT.Add(HeadString, DataString);
+                            i++;
+                        }
                     }
                 }
             }
@@ -676,7 +679,9 @@ namespace WPF_SignageUtility
                             if (textline.Contains("="))
                             {
                                 HeadString = textline.Substring(0, textline.IndexOf("=")).Trim();
-                                DataString = textline.Substring(textline.IndexOf("=") + 1, textline.IndexOf(";") - (textline.IndexOf("=") + 1)).Trim();
+                                // With no ';' after the '=', the value runs to the end of the line.
+                                int iEnd = textline.IndexOf(";") < textline.IndexOf("=") ? textline.Length : textline.IndexOf(";");
+                                DataString = textline.Substring(textline.IndexOf("=") + 1, iEnd - (textline.IndexOf("=") + 1)).Trim();
                                 if (!RT.Contains(HeadString))
                                     RT.Add(HeadString, DataString);
                             }
@@ -781,7 +786,8 @@ namespace WPF_SignageUtility
                     {
                         foreach (string key in ht.Keys)
                         {
-                            if (tempstr.Contains(key))
+                            // The line's own key, the text before its first '=', has to equal key.
+                            if (tempstr.Contains("=") && tempstr.Substring(0, tempstr.IndexOf("=")).Trim().Equals(key))
                             {
                                 DataString = ht[key].ToString();
                                 tempstr = key + "=" + DataString + "; ";
@@ -903,7 +909,7 @@ namespace WPF_SignageUtility
         /// <param name="value"></param>
         public static bool TxtRemoveValue(string FilePath, string begin, string end, string value)
         {
-            bool isOk = true;
+            bool isOk = false;
             string text = string.Empty;
             string tempstr = string.Empty;
             bool bWork = false;
@@ -979,7 +985,9 @@ namespace WPF_SignageUtility
                     if (bWork)
                     {
                         stringSeparators = new string[] { "\t", ",", "\r\n" };
-                        string[] SetValueArray = strLine.Split(stringSeparators, StringSplitOptions.RemoveEmptyEntries);
+                        // A row gives at most one field a column, so a separator inside the last
+                        // field (a comma in the description) stays in it.
+                        string[] SetValueArray = strLine.Split(stringSeparators, 0 == dt.Columns.Count ? int.MaxValue : dt.Columns.Count, StringSplitOptions.RemoveEmptyEntries);
                         
                         //Head
                         if (0 == dt.Columns.Count)
@@ -1133,7 +1141,7 @@ namespace WPF_SignageUtility
         /// </summary>
         public class AutoClosingMessageBox
         {
-            const int WM_CLOSE = 0x0082;
+            const int WM_CLOSE = 0x0010;
             static Timer _timeoutTimer;
             static string _caption;
             static bool bDestroy=false;

@@ -130,6 +130,10 @@ namespace WPF_SignageUtility
             {
                 strReturn = ex.ToString();
             }
+            finally
+            {
+                wc.Dispose();
+            }
             return strReturn + ": " + uriString;
         }
 
@@ -195,6 +199,10 @@ namespace WPF_SignageUtility
             {
                 strReturn = "Error " + ex.ToString();
             }
+            finally
+            {
+                wc.Dispose();
+            }
             return strReturn + ": " + sURL;
         }
 
@@ -221,8 +229,13 @@ namespace WPF_SignageUtility
             {
                 strReturn = wc.UploadString(uriString, xml.OuterXml);
             }
+            catch (Exception ex)
+            {
+                strReturn = ex.ToString();
+            }
             finally
             {
+                wc.Dispose();
             }
             return strReturn + ": " + uriString;
         }
@@ -339,7 +352,7 @@ namespace WPF_SignageUtility
         /// <returns></returns>
         public static bool ConnectStatus(string IP)
         {
-            if (htCurrentMutiMsg.Count > 0)
+            if (htCurrentMutiMsg.Count == 0)
                 htCurrentMutiMsg = CommonFunction.DefaultMsg();
 
             DataTable dt = new DataTable();
@@ -361,6 +374,7 @@ namespace WPF_SignageUtility
                     {
                         Ping ping = new Ping();
                         PingReply pr = ping.Send(IP, 50);
+                        ping.Dispose();
                         if (pr.Status == IPStatus.Success)
                         {
                             isConnect = true;
@@ -452,6 +466,7 @@ namespace WPF_SignageUtility
                 {
                     Ping ping = new Ping();
                     PingReply pr = ping.Send(IP, 50);
+                    ping.Dispose();
                     if (pr.Status == IPStatus.Success)
                     {
                         isConnect = true;
@@ -481,7 +496,7 @@ namespace WPF_SignageUtility
         /// <summary>
         /// 透過EMAIL API發送信件 ins310
         /// </summary>
-        /// <param name="ThreadID">Thread UID for callback</param>
+        /// <param name="ThreadID">Task ID of the mail, or "Test"; the mail is sent before SendMail returns</param>
         /// <param name="Host">SMTP伺服器的主機名</param>
         /// <param name="Port">SMTP伺服器使用的連接埠</param>
         /// <param name="SSL">指定 SSL 是否用來存取資訊</param>
@@ -495,7 +510,7 @@ namespace WPF_SignageUtility
         /// <returns></returns>
         public static bool SendMail(string ThreadID, string Host, int Port, Boolean SSL, string Account, string Password, string MailSubject, string MailContent, string FromAddress, string FromName, System.Collections.ArrayList ToAddress)
         {
-            if (htCurrentMutiMsg.Count > 0)
+            if (htCurrentMutiMsg.Count == 0)
                 htCurrentMutiMsg = CommonFunction.DefaultMsg();
 
             DataTable dt = new DataTable();
@@ -527,9 +542,9 @@ namespace WPF_SignageUtility
                 SmtpClient MySmtp = new SmtpClient(Host, Port);
                 NetworkCredential myNetworkCredential = new NetworkCredential(Account, Password); // 登入所需的驗證資料
 
-                MySmtp.EnableSsl = true; // 啟用SSL加密傳輸                        
+                MySmtp.EnableSsl = SSL; // 啟用SSL加密傳輸                        
                 MySmtp.Credentials = myNetworkCredential; // 採用CredentialCache類別建立郵件認證資訊                                                
-                MySmtp.SendAsync(msg, ThreadID); // 寄出郵件(msg)   
+                MySmtp.Send(msg); // 寄出郵件(msg)，寄出後才回報成功   
                 if (htCurrentMutiMsg.Contains("M47"))
                     strReturn = htCurrentMutiMsg["M47"].ToString();
                 else
@@ -605,7 +620,9 @@ namespace WPF_SignageUtility
             NetworkInterface[] nice = NetworkInterface.GetAllNetworkInterfaces();
             foreach (NetworkInterface adaper in nice)
             {                                                
-                ht.Add(adaper.NetworkInterfaceType.ToString(), adaper.GetPhysicalAddress().ToString());                
+                // The first adapter of each type is kept.
+                if (!ht.Contains(adaper.NetworkInterfaceType.ToString()))
+                    ht.Add(adaper.NetworkInterfaceType.ToString(), adaper.GetPhysicalAddress().ToString());
             }
             return ht;
         }

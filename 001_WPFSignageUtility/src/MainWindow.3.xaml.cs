@@ -240,8 +240,9 @@ namespace WPF_SignageUtility
                 dtGroupLoad.Columns.Add(newDcDevList);
             }
             // Fills DevList on a worker thread. The grid is bound again from ProgressChanged once
-            // all rows have been filled.
-            BwDeviceList.RunWorkerAsync();
+            // all rows have been filled. A table loaded while the worker runs is filled once it
+            // has completed (BwDeviceList_RunWorkerCompleted).
+            if (!BwDeviceList.IsBusy) BwDeviceList.RunWorkerAsync();
 
             DataColumn newDcRemove = new DataColumn();
             if (!dtGroupLoad.Columns.Contains("Remove"))
@@ -302,9 +303,12 @@ namespace WPF_SignageUtility
         {
             DataTable dtLoad = new DataTable();
             string strDevList = string.Empty;
-            for (int i=0; i<dtGroupLoad.Rows.Count; i++)
+            // The table loaded when the worker started; a reload replaces dtGroupLoad, not this.
+            DataTable dtGroup = dtGroupLoad;
+            e.Result = dtGroup;
+            for (int i=0; i<dtGroup.Rows.Count; i++)
             {
-                dtLoad = GetLinkDevGroup(dtGroupLoad.Rows[i]["Groupid"].ToString());
+                dtLoad = GetLinkDevGroup(dtGroup.Rows[i]["Groupid"].ToString());
                 strDevList = string.Empty;
 
                 for (int j=0; j<dtLoad.Rows.Count;j++)
@@ -316,9 +320,16 @@ namespace WPF_SignageUtility
                     else
                         strDevList += dtLoad.Rows[j]["aliasname"].ToString();
                 }
-                dtGroupLoad.Rows[i]["DevList"] = strDevList;
+                // The row is written on the UI thread, which owns the table that the grid shows.
+                Dispatcher.Invoke(new Action(() => dtGroup.Rows[i]["DevList"] = strDevList));
             }
             BwDeviceList.ReportProgress(100);
+        }
+
+        /// <summary>A subgroup list loaded while the worker ran is filled now.</summary>
+        void BwDeviceList_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
+        {
+            if (e.Error == null && e.Result != dtGroupLoad) BwDeviceList.RunWorkerAsync();
         }
 
         /// <summary>
@@ -609,7 +620,8 @@ namespace WPF_SignageUtility
 
         /// <summary>
         /// Same as LoadGroupInfo, but for bookmarks. GroupList is added before BwGroupList starts,
-        /// and Remove is added as a non-null boolean that defaults to false.
+        /// and Remove is added as a non-null boolean that defaults to false. BwGroupList works
+        /// the same way as BwDeviceList.
         /// </summary>
         public void LoadBmInfo()
         {
@@ -624,7 +636,7 @@ namespace WPF_SignageUtility
                 newDcGroupList.ColumnName = "GroupList";
                 dtBmLoad.Columns.Add(newDcGroupList);
             }
-            BwGroupList.RunWorkerAsync();
+            if (!BwGroupList.IsBusy) BwGroupList.RunWorkerAsync();
 
             DataColumn newDcRemove = new DataColumn();
             if (!dtBmLoad.Columns.Contains("Remove"))
@@ -664,9 +676,11 @@ namespace WPF_SignageUtility
         {
             DataTable dtLoad = new DataTable();
             string strDevList = string.Empty;
-            for (int i = 0; i < dtBmLoad.Rows.Count; i++)
+            DataTable dtBm = dtBmLoad;
+            e.Result = dtBm;
+            for (int i = 0; i < dtBm.Rows.Count; i++)
             {
-                dtLoad = GetLinkGroupBm(dtBmLoad.Rows[i]["Bookmarkid"].ToString());
+                dtLoad = GetLinkGroupBm(dtBm.Rows[i]["Bookmarkid"].ToString());
                 strDevList = string.Empty;
 
                 for (int j = 0; j < dtLoad.Rows.Count; j++)
@@ -676,9 +690,15 @@ namespace WPF_SignageUtility
                     else
                         strDevList += dtLoad.Rows[j]["groupname"].ToString();
                 }
-                dtBmLoad.Rows[i]["GroupList"] = strDevList;
+                Dispatcher.Invoke(new Action(() => dtBm.Rows[i]["GroupList"] = strDevList));
             }
             BwGroupList.ReportProgress(100);
+        }
+
+        /// <summary>A bookmark list loaded while the worker ran is filled now.</summary>
+        void BwGroupList_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
+        {
+            if (e.Error == null && e.Result != dtBmLoad) BwGroupList.RunWorkerAsync();
         }
         private DataTable GetLinkGroupBm(string BmID)
         {

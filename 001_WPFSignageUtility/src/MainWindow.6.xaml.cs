@@ -58,9 +58,9 @@ namespace WPF_SignageUtility
                     htmlTempFile = dtTaskChannel.Rows[i]["FileName"].ToString().Substring(0, dtTaskChannel.Rows[i]["FileName"].ToString().LastIndexOf("\\"));
                 }
 
-                // Contains is used rather than equality, so a channel whose text includes the
-                // previous one, such as "12" after "1", is listed under the earlier heading.
-                if (dtTaskChannel.Rows[i]["Channel"].ToString().Contains(firstChannel))
+                // A new heading starts whenever the channel differs from the previous one, so
+                // "10" after "1" gets its own.
+                if (dtTaskChannel.Rows[i]["Channel"].ToString().Equals(firstChannel))
                 {
                     // Keeps only the part after the last backslash. Example: "C:\media\a.jpg"
                     // gives "a.jpg".
@@ -93,13 +93,13 @@ namespace WPF_SignageUtility
             int lastRow;
 
             cRow = 0;
-            lastRow = 0;
+            lastRow = -1;
             for (int i = 0; i < dt.Rows.Count; i++)
             {
                 // Each "Conversion Completed" row closes a block. The rows from that row back to
                 // just after the previous marker are copied newest first. Example with markers at
-                // 2 and 5: rows 2,1 then 5,4,3 are copied. Row 0 and rows after the last marker
-                // are never copied.
+                // 2 and 5: rows 2,1,0 then 5,4,3 are copied. Rows after the last marker are never
+                // copied.
                 if (dt.Rows[i]["Status"].ToString().Contains("Conversion Completed"))
                 {
                     cRow = i;

@@ -347,7 +347,8 @@ namespace WPF_SignageUtility
                     // with date_format, so the format must stay parseable by MySQL.
                     string TaskStartTime = Convert.ToDateTime(dtdistinct.Rows[i]["starttime"].ToString()).ToString("yyyy/MM/dd HH:mm:ss");
                     string TaskEndTime = Convert.ToDateTime(dtdistinct.Rows[i]["endtime"].ToString()).ToString("yyyy/MM/dd HH:mm:ss");
-                    string EndTime = string.Empty;
+                    // The task's end time stands in when no history row matches this device.
+                    string EndTime = TaskEndTime;
 
                     DataTable dtHis = dtECDHisIP(TaskID, CurrentUUID, sIP, TaskStartTime, TaskEndTime);
                     // Steps with success markers start false and need a completion message.
@@ -408,8 +409,6 @@ namespace WPF_SignageUtility
                     dr["Device Name"] = sAliasName;
                     dr["IP"] = sIP;
                     dr["Start Time"] = TaskStartTime;
-                    // At least one matching row must exist, because Convert.ToDateTime throws on
-                    // the empty string that EndTime otherwise keeps.
                     dr["End Time"] = Convert.ToDateTime(EndTime).ToString("yyyy/MM/dd HH:mm:ss");
                     dr["Duration"] = DateDiff(Convert.ToDateTime(TaskStartTime), Convert.ToDateTime(EndTime));
 
@@ -860,7 +859,8 @@ namespace WPF_SignageUtility
 
                 tbSMTP.Text = "soic.zenmemex.com.tw";
                 tbMailAccount.Text = "brilatia@zenmemex.com.tw";
-                pwMailPW.Password = "brilatia";
+                // No password is built in: the user types the account's own.
+                pwMailPW.Password = "";
                 rbSSLTrue.IsChecked = true;
             }
         }

@@ -70,6 +70,7 @@ namespace WPF_SignageUtility
             BwDeviceList.WorkerReportsProgress = true;
             BwDeviceList.DoWork += new DoWorkEventHandler(BwDeviceList_DoWork);
             BwDeviceList.ProgressChanged += new ProgressChangedEventHandler(BwDeviceList_ProgressChanged);
+            BwDeviceList.RunWorkerCompleted += BwDeviceList_RunWorkerCompleted;
             // Passing true for handledEventsToo makes the handler run even after the text box has
             // already marked MouseUp as handled.
             tbBmUploadSample.AddHandler(UIElement.MouseUpEvent, new MouseButtonEventHandler(tbBmUploadSample_MouseUpEvent), true);
@@ -77,6 +78,7 @@ namespace WPF_SignageUtility
             BwGroupList.WorkerReportsProgress = true;
             BwGroupList.DoWork += BwGroupList_DoWork;
             BwGroupList.ProgressChanged += BwGroupList_ProgressChanged;
+            BwGroupList.RunWorkerCompleted += BwGroupList_RunWorkerCompleted;
 
             InitialBW();
             // A task deleted while it runs is cancelled (btTaskDel_Clicked).

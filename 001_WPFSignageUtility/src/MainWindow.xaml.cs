@@ -188,8 +188,8 @@ namespace WPF_SignageUtility
                     // The append check runs while the last line is being processed, because
                     // afterwards the loop has no hook. A non-empty last line is followed by a
                     // blank line and then the version. For example, "A=1" becomes
-                    // "A=1\r\n\r\nVersion: X". An empty file never enters the loop, so nothing is
-                    // appended to it.
+                    // "A=1\r\n\r\nVersion: X". An empty file never enters the loop, and gets the
+                    // version after it.
                     if (readText.EndOfStream && !hasVersion)
                     {
                         if (!string.IsNullOrEmpty(strReadsTemp))
@@ -204,6 +204,8 @@ namespace WPF_SignageUtility
                     strReads = strReads + strReadsTemp + "\r\n";
                 }
             }
+            if (strReads.Length == 0)
+                strReads = s_Version + "\r\n";
             System.IO.File.WriteAllText(initFLPath, strReads);
             #endregion
         }

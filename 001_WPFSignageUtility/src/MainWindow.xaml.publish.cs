@@ -839,10 +839,10 @@ namespace WPF_SignageUtility
             ListDictionary lsParam = new ListDictionary();
             lsParam.Add("Host", tbSMTP.Text);
             lsParam.Add("Port", tbSMTPPort.Text);
-            // If neither SSL button is checked, MailSSL is not added at all.
+            // If neither SSL button is checked, MailSSL is saved as 0, as for the false button.
             if (rbSSLTrue.IsChecked == true)
                 lsParam.Add("MailSSL", 1);
-            else if (rbSSLFalse.IsChecked == true)
+            else
                 lsParam.Add("MailSSL", 0);
             lsParam.Add("Account", tbMailAccount.Text);
             lsParam.Add("Password", pwMailPW.Password);

@@ -160,7 +160,8 @@ namespace WPF_SignageUtility
                             {
                                 System.Threading.Thread.Sleep(10);
                             }
-                            iCurrentThread++;
+                            // Device threads count down without the lock, which this loop holds.
+                            Interlocked.Increment(ref iCurrentThread);
                         }
                         finally
                         {
@@ -546,11 +547,14 @@ namespace WPF_SignageUtility
 
             if (!success)
             {
-                if (!alTaskFail.Contains(TaskID))
-                    alTaskFail.Add(TaskID);
+                lock (alTaskFail)
+                {
+                    if (!alTaskFail.Contains(TaskID))
+                        alTaskFail.Add(TaskID);
+                }
             }
 
-            iCurrentThread--;
+            Interlocked.Decrement(ref iCurrentThread);
         }
 
         /// <summary>
@@ -608,7 +612,7 @@ namespace WPF_SignageUtility
 
                 for (int i = 0; i < dt.Rows.Count; i++)
                 {
-                    if (dt.Rows[i]["IP"].ToString().Contains(strIP))
+                    if (dt.Rows[i]["IP"].ToString().Equals(strIP))
                     {
                         if (dt.Rows[i]["Status"].ToString().Contains("Content Upload Completed"))
                         {
@@ -780,6 +784,7 @@ namespace WPF_SignageUtility
                 strIP = alBmIp[i].ToString();
                 ltPara.Add("IP", strIP);
                 dt = DB.SelectDB(strSql, ltPara);
+                strAlias = string.Empty;
                 if (dt.Rows.Count > 0)
                     strAlias = dt.Rows[0]["AliasName"].ToString();
 

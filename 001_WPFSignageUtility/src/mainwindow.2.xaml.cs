@@ -637,10 +637,10 @@ namespace WPF_SignageUtility
         /// <summary>Request Navigate</summary>
         private void hlANSnapshot_RequestNavigate(object sender, System.Windows.Navigation.RequestNavigateEventArgs e)
         {
-            int iSelIndex = int.Parse(dgDevice.Items.IndexOf(dgDevice.SelectedItem).ToString());
-            // The grid index is used directly as a row of dtDeviceLoad, so this only picks the
-            // right device while the grid order matches the table order.
-            string IP = dtDeviceLoad.Rows[iSelIndex]["IP"].ToString();
+            // The link's own row gives the device, whatever the grid's sort order or selection.
+            DataRowView drvLink = (DataRowView)((FrameworkContentElement)sender).DataContext;
+            int iSelIndex = dtDeviceLoad.Rows.IndexOf(drvLink.Row);
+            string IP = drvLink["IP"].ToString();
 
             ListDictionary DiActionPar = new ListDictionary();
             DiActionPar.Add("SelectedIndex", iSelIndex);
@@ -696,9 +696,8 @@ namespace WPF_SignageUtility
         /// <summary>Request Navigate</summary>
         private void hlHost_RequestNavigate(object sender, System.Windows.Navigation.RequestNavigateEventArgs e)
         {
-            int iSelIndex = int.Parse(dgDevice.Items.IndexOf(dgDevice.SelectedItem).ToString());
-            // As with the snapshot, the grid index is used as a dtDeviceLoad row index.
-            string IP = dtDeviceLoad.Rows[iSelIndex]["IP"].ToString();
+            // As with the snapshot, the link's own row gives the device.
+            string IP = ((DataRowView)((FrameworkContentElement)sender).DataContext)["IP"].ToString();
 
             if (HttpAPI.ConnectStatus(IP))
             {
@@ -789,8 +788,10 @@ namespace WPF_SignageUtility
                 dataCol.ColumnName = "Tip";
                 dtDeviceLoad.Columns.Add(dataCol);
             }
-            // A check already in progress is not restarted.
+            // A check already in progress is not restarted; this table is checked once it has
+            // completed (backgroundWorker1_RunWorkerCompleted).
             if (!BwConnStatus.IsBusy) BwConnStatus.RunWorkerAsync();
+            else DeviceAddModify = true;
 
             if (!dtDeviceLoad.Columns.Contains("Remove"))
             {
@@ -864,24 +865,33 @@ namespace WPF_SignageUtility
         private void BwConnStatus_DoWork(object sender, DoWorkEventArgs e)
         {
             BwConnStatus.ReportProgress(0);
+            // The table loaded when the check started; a reload replaces dtDeviceLoad, not this.
+            DataTable dtStatus = dtDeviceLoad;
 
-            for (int i = 0; i < dtDeviceLoad.Rows.Count; i++)
+            for (int i = 0; i < dtStatus.Rows.Count; i++)
             {
                 // Rows already holding the English Connected or Disconnected text are skipped.
-                // Others are probed.
-                if (!dtDeviceLoad.Rows[i]["Status"].ToString().Equals("Connected") && !dtDeviceLoad.Rows[i]["Status"].ToString().Equals("Disconnected"))
+                // Others are probed here, and the row is written on the UI thread, which owns the
+                // table that the grid shows.
+                if (!dtStatus.Rows[i]["Status"].ToString().Equals("Connected") && !dtStatus.Rows[i]["Status"].ToString().Equals("Disconnected"))
                 {
-                    if (HttpAPI.ConnectStatus(dtDeviceLoad.Rows[i]["IP"].ToString()))
+                    if (HttpAPI.ConnectStatus(dtStatus.Rows[i]["IP"].ToString()))
                     {
                         // Status gets the localized text from D01 or D02, and Tip keeps the
                         // English word.
-                        dtDeviceLoad.Rows[i]["Status"] = htCurrentMutiMsg["D01"].ToString();
-                        dtDeviceLoad.Rows[i]["Tip"] = "Connected";
+                        Dispatcher.Invoke(new Action(() =>
+                        {
+                            dtStatus.Rows[i]["Status"] = htCurrentMutiMsg["D01"].ToString();
+                            dtStatus.Rows[i]["Tip"] = "Connected";
+                        }));
                     }
                     else
                     {
-                        dtDeviceLoad.Rows[i]["Status"] = htCurrentMutiMsg["D02"].ToString();
-                        dtDeviceLoad.Rows[i]["Tip"] = "Disconnected";
+                        Dispatcher.Invoke(new Action(() =>
+                        {
+                            dtStatus.Rows[i]["Status"] = htCurrentMutiMsg["D02"].ToString();
+                            dtStatus.Rows[i]["Tip"] = "Disconnected";
+                        }));
                     }
                 }
             }

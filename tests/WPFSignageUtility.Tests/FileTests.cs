@@ -21,15 +21,26 @@ namespace WPF_SignageUtility.Tests
         {
             string file = Path.Combine(dir, "devices.txt");
             File.WriteAllText(file, "Lobby\t1.1.1.1\n#Device#\nDevice Name\tIP Address\tPort\tAccount\t\tPassword\tDescription\n"
-                + "Taipei_01\t127.0.0.2\t80\tadmin\t\t123456\t\tThis is a Device.\nHall,127.0.0.3,80,root,pw,Second\n#EndDevice#\nAfter\n");
+                + "Taipei_01\t127.0.0.2\t80\tadmin\t\t123456\t\tThis is a Device, in the lobby.\nHall,127.0.0.3,80,root,pw,Second\n#EndDevice#\nAfter\n");
 
             DataTable dt = CommonFunction.TxtToDataTable(file, 2, "#Device#", "#EndDevice#");
 
             Assert.Equal(6, dt.Columns.Count);
             Assert.Equal(2, dt.Rows.Count);
             Assert.Equal("127.0.0.2", dt.Rows[0]["IP Address"]);
-            Assert.Equal("This is a Device.", dt.Rows[0]["Description"]);
+            // A comma inside the last column stays in it.
+            Assert.Equal("This is a Device, in the lobby.", dt.Rows[0]["Description"]);
             Assert.Equal("root", dt.Rows[1]["Account"]);
+        }
+
+        [Fact]
+        public void LanguageFileIsReleasedAfterReading()
+        {
+            string file = Path.Combine(dir, "English.ini");
+            File.WriteAllText(file, "M01 = Text;\n");
+
+            Assert.Equal("Text", CommonFunction.ReadTxt(file)["M01"]);
+            using (new FileStream(file, FileMode.Open, FileAccess.ReadWrite, FileShare.None)) { }
         }
 
         [Fact]

@@ -36,6 +36,8 @@ namespace WPF_SignageUtility.Tests
         [Fact]
         public void DatabaseSettingsAreRewrittenInPlace()
         {
+            // A line is matched by its own key, not by another key found in its value.
+            File.WriteAllText(ini, File.ReadAllText(ini).Replace("server=127.0.0.1;", "server=reports.example;"));
             Hashtable settings = new Hashtable { { "server", "192.0.2.7" }, { "port", "3310" }, { "charset", "utf8" } };
 
             CommonFunction.HashtableToTxt(ini, "[MariaDBSetup]", "[EndMariaDBSetup]", settings);

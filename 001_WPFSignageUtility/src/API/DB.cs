@@ -56,6 +56,7 @@ namespace WPF_SignageUtility.API
 
                 //source file
                 srcFilePath = @"MutiLang\" + FileName;
+                srcFilePath = CommonFunction.GetProgramPos(srcFilePath);
 
                 fi = new FileInfo(srcFilePath);
 
@@ -180,11 +181,11 @@ namespace WPF_SignageUtility.API
                     // caller's own options rather than replacing the string.
                     ConnInfo = ConnInfo + " Connection Timeout=1000; ";
 
-                    MySqlConnection db = new MySqlConnection(ConnInfo);
-
-                    db.Open();
-                    db.Close();
-                    db.Dispose();
+                    using (MySqlConnection db = new MySqlConnection(ConnInfo))
+                    {
+                        db.Open();
+                        db.Close();
+                    }
                 }
                 else
                 {
@@ -213,8 +214,8 @@ namespace WPF_SignageUtility.API
             // A MySqlException ends the call at once with false.
             while (true)
             {
-                // A fresh transaction is made on each pass, because the finally block disposes the
-                // previous one.
+                // A fresh transaction is made on each pass, because the pass before disposed its
+                // own, in the finally block or on the failed check.
                 CommittableTransaction scope = new CommittableTransaction();
 
                 MySqlConnection db = new MySqlConnection(MariaDbInfo);
@@ -280,6 +281,8 @@ namespace WPF_SignageUtility.API
                 else
                 {
                     Result = false;
+                    db.Dispose();
+                    scope.Dispose();
 
                     if (htCurrentMutiMsg.Contains("D05"))
                         DBErrorTitle_Str = htCurrentMutiMsg["D05"].ToString();
