@@ -1,5 +1,5 @@
 // Stand-in for a network signage device ("ECD"): lets the Digital Signage Station
-// (001_WPFSignageUtility) be tried without hardware. It serves, on http://<ip>:80/, the HTTP
+// (WPF_SignageUtility) be tried without hardware. It serves, on http://<ip>:80/, the HTTP
 // calls the station makes (see HttpAPI.cs and SendURL in MainWindow_OnExecution.cs), and really
 // stores what it is sent in a data folder.
 //

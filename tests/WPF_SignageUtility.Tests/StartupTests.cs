@@ -12,16 +12,16 @@ namespace WPF_SignageUtility.Tests
     public class StartupTests
     {
         [Theory]
-        [InlineData("001_WPFSignageUtility", "001_WPFSignageUtility/bin/{0}/net48/Digital Signage Station.exe")]
-        [InlineData("002_ValnoNex", "002_ValnoNex/bin/{0}/net48/ValnoNex.exe")]
-        [InlineData("003_WPFWatchDog", "001_WPFSignageUtility/bin/{0}/net48/WatchDog/WatchDog.exe")]
+        [InlineData("WPF_SignageUtility", "WPF_SignageUtility/bin/{0}/net48/Digital Signage Station.exe")]
+        [InlineData("ValnoNex", "ValnoNex/bin/{0}/net48/ValnoNex.exe")]
+        [InlineData("WPF_WatchDog", "WPF_SignageUtility/bin/{0}/net48/WatchDog/WatchDog.exe")]
         public void StartupUriIsACompiledPage(string project, string exe)
         {
-            // This exe runs from tests/WPFSignageUtility.Tests/bin/<Configuration>/net48/.
+            // This exe runs from tests/WPF_SignageUtility.Tests/bin/<Configuration>/net48/.
             DirectoryInfo bin = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/', '\\'));
             string root = bin.Parent.Parent.Parent.Parent.Parent.FullName;
             XmlDocument app = new XmlDocument();
-            app.Load(Path.Combine(root, project, "src", "App.xaml"));
+            app.Load(Path.Combine(root, project, "App.xaml"));
             // WPF looks a relative StartupUri up from the assembly's root, lower-cased, as BAML.
             string page = app.DocumentElement.GetAttribute("StartupUri").ToLowerInvariant().Replace(".xaml", ".baml");
 
