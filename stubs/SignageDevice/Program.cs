@@ -1,6 +1,6 @@
 // Stand-in for a network signage device ("ECD"): lets the Digital Signage Station
 // (WPF_SignageUtility) be tried without hardware. It serves, on http://<ip>:80/, the HTTP
-// calls the station makes (see HttpAPI.cs and SendURL in MainWindow_OnExecution.cs), and really
+// calls the station makes (see HttpAPI.cs and SendURL in MainWindow.TaskExecution.cs), and really
 // stores what it is sent in a data folder.
 //
 // Usage: SignageDevice.exe <ip> <account> <password> [dataFolder]

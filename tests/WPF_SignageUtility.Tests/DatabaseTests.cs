@@ -24,7 +24,7 @@ namespace WPF_SignageUtility.Tests
         [Fact]
         public void BatchImportUpsertKeepsOneRowPerAlias()
         {
-            // The statement the device batch import builds (mainwindow.2.xaml.cs), row index 0.
+            // The statement the device batch import builds (MainWindow.Devices.cs), row index 0.
             string sql = " insert into c_device set AliasName=@AliasName0, Description=@Description0, IP=@IP0, "
                 + " Port=@Port0, Account=@Account0, Password=@Password0 on DUPLICATE key update "
                 + " AliasName=@AliasName0, Description=@Description0, IP=@IP0, Port=@Port0, Account=@Account0, Password=@Password0; /*Without Msg*/ ";
