@@ -28,7 +28,7 @@ namespace ValnoNex
             OleDbConnection oleConn = new OleDbConnection();
 
             // Create a new OleDbDataAdapter object
-            OleDbDataAdapter oleCmd = new OleDbDataAdapter();
+            OleDbDataAdapter oleAdapter = new OleDbDataAdapter();
 
             // On any failure the message is shown and an empty table is returned, so the caller's
             // row loop simply does nothing for that sheet.
@@ -49,10 +49,10 @@ namespace ValnoNex
                 }
 
                 // Set the SQL command to retrieve the data from the Excel file
-                oleCmd = new OleDbDataAdapter(sql, oleConn);
+                oleAdapter = new OleDbDataAdapter(sql, oleConn);
 
                 // Fill the DataTable object with the data from the Excel file
-                oleCmd.Fill(dt);
+                oleAdapter.Fill(dt);
             }
             catch (Exception ex)
             {
@@ -220,7 +220,7 @@ namespace ValnoNex
             // Check if files are selected
             if (!string.IsNullOrEmpty(sMultiLang))
             {
-                string FilerPosPath = string.Empty;
+                string iniPath = string.Empty;
                 
 
                 // Check if the operation was successful
@@ -228,7 +228,7 @@ namespace ValnoNex
                 {
                     // The English ini is copied over this freshly created file, and the translated
                     // sections are then written into that copy.
-                    FilerPosPath= GetProgramPos(sMultiLang + ".ini");
+                    iniPath= GetProgramPos(sMultiLang + ".ini");
                     string sETxtPath = tbETxtCompare.Text;
                     FileInfo fileETxt = new FileInfo(sETxtPath);
                     Hashtable htETxt = new Hashtable();
@@ -239,7 +239,7 @@ namespace ValnoNex
                         if (fileETxt.Exists)
                         {
                             // Copy the text file to a new file
-                            CopytoTxt(sETxtPath, FilerPosPath);
+                            CopytoTxt(sETxtPath, iniPath);
 
                             // Convert the text file to a Hashtable object
                             htETxt = TxtToHashtable(sETxtPath);
@@ -320,15 +320,13 @@ namespace ValnoNex
                                     // Check if either Hashtable object contains items
                                     if (htStaticHT.Count > 0 || htDisplayHT.Count > 0)
                                     {
-                                        // Get ini file path and write data to text file
-                                        string druitPath = GetProgramPos(sMultiLang + ".ini");
-                                        // Each call reads the file back as the previous call left
-                                        // it, so the two sections are filled one after the other
-                                        // in the same file.
-                                        HashtableToTxt(druitPath, "[Static Element]", "[End Static Element]", htStaticHT);
-                                        HashtableToTxt(druitPath, "[Display]", "[End Display]", htDisplayHT);
+                                        // Write data to the ini file. Each call reads the file
+                                        // back as the previous call left it, so the two sections
+                                        // are filled one after the other in the same file.
+                                        HashtableToTxt(iniPath, "[Static Element]", "[End Static Element]", htStaticHT);
+                                        HashtableToTxt(iniPath, "[Display]", "[End Display]", htDisplayHT);
 
-                                        OpenTxt(druitPath);
+                                        OpenTxt(iniPath);
                                     }
                                     else
                                     {

@@ -14,20 +14,20 @@ namespace WPF_SignageUtility
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
             IEnumerable items = value as IEnumerable;
-            Type boxinFilterType = parameter as Type;
-            if (items == null || boxinFilterType == null)
+            Type wrapperType = parameter as Type;
+            if (items == null || wrapperType == null)
                 return null;
 
             // Only types implementing IItemsWrapper are accepted; any other parameter type gives
             // null rather than an exception.
-            if (boxinFilterType.GetInterfaces().Any(x => x == typeof(IItemsWrapper)))
+            if (wrapperType.GetInterfaces().Any(x => x == typeof(IItemsWrapper)))
             {
                 // CreateInstance by full name uses the public parameterless constructor, so the
                 // wrapper type needs one.
-                IItemsWrapper boxinItem = (IItemsWrapper)boxinFilterType.Assembly.CreateInstance(boxinFilterType.FullName);
-                boxinItem.Items = (IEnumerable)value;
+                IItemsWrapper wrapper = (IItemsWrapper)wrapperType.Assembly.CreateInstance(wrapperType.FullName);
+                wrapper.Items = (IEnumerable)value;
                 // The whole list becomes one element, so five items give a one-entry list.
-                return new List<IItemsWrapper>() { boxinItem };
+                return new List<IItemsWrapper>() { wrapper };
             }
             return null;
         }

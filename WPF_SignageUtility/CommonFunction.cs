@@ -877,7 +877,7 @@ namespace WPF_SignageUtility
         /// <param name="end"></param>
         public static bool TxtRemoveDiv(string FilePath, string begin, string end)
         {
-            bool isopios = true;
+            bool isOk = true;
             string text = string.Empty;
             string tempstr = string.Empty;
             bool bWork = false;
@@ -898,7 +898,7 @@ namespace WPF_SignageUtility
                 }
             }
             File.WriteAllText(FilePath, text);
-            return isopios;
+            return isOk;
         }
         /// <summary>
         /// Remove One Value
@@ -1024,11 +1024,11 @@ namespace WPF_SignageUtility
 
             //动态获取dataview的所有列
             int i = 0;
-            string[] strName = new string[objTable.Columns.Count];
+            string[] columnNames = new string[objTable.Columns.Count];
             foreach (DataColumn objColumn in objTable.Columns)
             {
                 //保存列名
-                strName[i++] = objColumn.ColumnName;
+                columnNames[i++] = objColumn.ColumnName;
             }
 
             IEnumerator objIE = obDataView.GetEnumerator();
@@ -1040,9 +1040,9 @@ namespace WPF_SignageUtility
                 objRow = objTable.NewRow();
                 try
                 {
-                    foreach (string strName1 in strName)
+                    foreach (string columnName in columnNames)
                     {
-                        objRow[strName1] = objItem[strName1];
+                        objRow[columnName] = objItem[columnName];
                     }
                 }
                 catch (Exception ex)
@@ -1131,9 +1131,9 @@ namespace WPF_SignageUtility
         /// <returns></returns>
         public static string GetOpenFolderDialog()
         {
-            System.Windows.Forms.FolderBrowserDialog dlg1 = new System.Windows.Forms.FolderBrowserDialog();
-            System.Windows.Forms.DialogResult result = dlg1.ShowDialog();
-            return dlg1.SelectedPath;
+            System.Windows.Forms.FolderBrowserDialog dlg = new System.Windows.Forms.FolderBrowserDialog();
+            System.Windows.Forms.DialogResult result = dlg.ShowDialog();
+            return dlg.SelectedPath;
         }
 
         /// <summary>
@@ -1144,7 +1144,7 @@ namespace WPF_SignageUtility
             const int WM_CLOSE = 0x0010;
             static Timer _timeoutTimer;
             static string _caption;
-            static bool bDestroy=false;
+            static bool bAutoClosed=false;
 
             [DllImport("user32.dll", SetLastError = true)]
             public static extern IntPtr FindWindow(string lpClassName, string lpWindowName);
@@ -1158,12 +1158,12 @@ namespace WPF_SignageUtility
             [DllImport("user32.dll", SetLastError = true)]
             private static extern IntPtr FindWindowEx(IntPtr hwndParent, IntPtr hwndChildAfter, string lpszClass, string lpszWindow);
 
-            public static bool AutoClosingMessageBox1(string text, string caption, int timeout)
+            public static bool Show(string text, string caption, int timeout)
             {
                 _caption = caption;
                 _timeoutTimer = new Timer(OnTimerElapsed, null, timeout, Timeout.Infinite);
                 bool returnbool=true;
-                bDestroy = false;
+                bAutoClosed = false;
                 if (System.Windows.Forms.MessageBox.Show(text, caption, System.Windows.Forms.MessageBoxButtons.YesNo).Equals(System.Windows.Forms.DialogResult.Yes))
                 {
                     returnbool = true;
@@ -1172,7 +1172,7 @@ namespace WPF_SignageUtility
                 }
                 else
                 {
-                    if (bDestroy)
+                    if (bAutoClosed)
                     {
                         returnbool = true;  //true:Auto run, false:Click no
                         return returnbool;
@@ -1190,7 +1190,7 @@ namespace WPF_SignageUtility
                 IntPtr mbWnd = FindWindow(null, _caption);
                 if (mbWnd != IntPtr.Zero)
                 {
-                    bDestroy=true;
+                    bAutoClosed=true;
                     SendMessage(mbWnd, WM_CLOSE, IntPtr.Zero, IntPtr.Zero);
 
                 }

@@ -16,7 +16,7 @@ namespace WPF_SignageUtility
     class HttpAPI
     {
         [DllImport("wininet.dll", CharSet = CharSet.Auto)]
-        public static extern bool InternetGetConnectedState(out int conState, int reder);
+        public static extern bool InternetGetConnectedState(out int conState, int reserved);
 
         /// <summary>
         /// 獲取帳號密碼 依IP由DB撈資料
@@ -54,19 +54,19 @@ namespace WPF_SignageUtility
         {
             int Pos = 0;
             int Length = 0;
-            string NewURL = string.Empty;
+            string sHost = string.Empty;
 
             if (URL.Contains("http://"))
             {
                 Pos = URL.IndexOf("http://") + 7;
                 Length = URL.Length - Pos;
-                NewURL = URL.Substring(Pos, Length);
+                sHost = URL.Substring(Pos, Length);
                 Pos = 0;
-                Length = NewURL.IndexOf("/");
+                Length = sHost.IndexOf("/");
                 if (Length >= 0)
-                    NewURL = NewURL.Substring(Pos, Length);
+                    sHost = sHost.Substring(Pos, Length);
             }
-            return NewURL;
+            return sHost;
         }
 
         public class ExtendedWebClient : WebClient
@@ -399,13 +399,13 @@ namespace WPF_SignageUtility
                         else
                             MsgBody = "Failed to connect to the network. Are you want to retry?";
 
-                        bool MsgExist = true;
-                        while (MsgExist)
+                        bool Retry = true;
+                        while (Retry)
                         {
                             IntPtr hWnd = CommonFunction.AutoClosingMessageBox.FindWindow(null, MsgTitle);
                             if (hWnd == IntPtr.Zero)
-                                MsgExist = CommonFunction.AutoClosingMessageBox.AutoClosingMessageBox1(MsgBody, MsgTitle, 10000); //顯示 10 秒鐘
-                            if (MsgExist)
+                                Retry = CommonFunction.AutoClosingMessageBox.Show(MsgBody, MsgTitle, 10000); //顯示 10 秒鐘
+                            if (Retry)
                             {
                                 System.Threading.Thread.Sleep(500);
                                 goto retry;
@@ -427,13 +427,13 @@ namespace WPF_SignageUtility
                     else
                         MsgBody = "Failed to connect to the network. Are you want to retry?";
 
-                    bool MsgExist = true;
-                    while (MsgExist)
+                    bool Retry = true;
+                    while (Retry)
                     {
                         IntPtr hWnd = CommonFunction.AutoClosingMessageBox.FindWindow(null, MsgTitle);
                         if (hWnd == IntPtr.Zero)
-                            MsgExist = CommonFunction.AutoClosingMessageBox.AutoClosingMessageBox1(MsgBody, MsgTitle, 10000); //顯示 10 秒鐘
-                        if (MsgExist)
+                            Retry = CommonFunction.AutoClosingMessageBox.Show(MsgBody, MsgTitle, 10000); //顯示 10 秒鐘
+                        if (Retry)
                         {
                             System.Threading.Thread.Sleep(500);
                             goto retry;
@@ -496,7 +496,7 @@ namespace WPF_SignageUtility
         /// <summary>
         /// 透過EMAIL API發送信件 ins310
         /// </summary>
-        /// <param name="ThreadID">Task ID of the mail, or "Test"; the mail is sent before SendMail returns</param>
+        /// <param name="TaskID">Task ID of the mail, or "Test"; the mail is sent before SendMail returns</param>
         /// <param name="Host">SMTP伺服器的主機名</param>
         /// <param name="Port">SMTP伺服器使用的連接埠</param>
         /// <param name="SSL">指定 SSL 是否用來存取資訊</param>
@@ -508,7 +508,7 @@ namespace WPF_SignageUtility
         /// <param name="FromName">顯示寄件者</param>
         /// <param name="ToAddress">收件者清單</param>
         /// <returns></returns>
-        public static bool SendMail(string ThreadID, string Host, int Port, Boolean SSL, string Account, string Password, string MailSubject, string MailContent, string FromAddress, string FromName, System.Collections.ArrayList ToAddress)
+        public static bool SendMail(string TaskID, string Host, int Port, Boolean SSL, string Account, string Password, string MailSubject, string MailContent, string FromAddress, string FromName, System.Collections.ArrayList ToAddress)
         {
             if (htCurrentMutiMsg.Count == 0)
                 htCurrentMutiMsg = CommonFunction.DefaultMsg();

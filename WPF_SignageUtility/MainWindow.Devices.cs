@@ -336,7 +336,7 @@ namespace WPF_SignageUtility
         private Hashtable LinkFile(int channel)
         {
             Hashtable ht = new Hashtable();
-            ArrayList AL_Mylist = new ArrayList();
+            ArrayList alControl = new ArrayList();
             Grid gdFiles = (Grid)CV_Files.FindName("GD_Files");
             TextBox textbox = null;
             ComboBox cbbox = null;
@@ -346,12 +346,12 @@ namespace WPF_SignageUtility
             // unused slot, and an optional duration ComboBox at index 3.
             foreach (string strRow in HT_FileController.Keys)
             {
-                AL_Mylist = (ArrayList)HT_FileController[strRow];
-                if (AL_Mylist.Count == 4)
+                alControl = (ArrayList)HT_FileController[strRow];
+                if (alControl.Count == 4)
                 {
-                    textbox = (TextBox)gdFiles.FindName(AL_Mylist[0].ToString());
-                    cbbox = (ComboBox)gdFiles.FindName(AL_Mylist[1].ToString());
-                    duration = (ComboBox)gdFiles.FindName(AL_Mylist[3].ToString());
+                    textbox = (TextBox)gdFiles.FindName(alControl[0].ToString());
+                    cbbox = (ComboBox)gdFiles.FindName(alControl[1].ToString());
+                    duration = (ComboBox)gdFiles.FindName(alControl[3].ToString());
                     // Characters 7 and 8 of the channel combo text are parsed as the channel
                     // number and compared with the requested channel.
                     if (int.Parse(cbbox.Text.Substring(7, 2)) == channel)
@@ -366,10 +366,10 @@ namespace WPF_SignageUtility
                         ht.Add(strFileName, idura);
                     }
                 }
-                else if (AL_Mylist.Count == 3)
+                else if (alControl.Count == 3)
                 {
-                    textbox = (TextBox)gdFiles.FindName(AL_Mylist[0].ToString());
-                    cbbox = (ComboBox)gdFiles.FindName(AL_Mylist[1].ToString());
+                    textbox = (TextBox)gdFiles.FindName(alControl[0].ToString());
+                    cbbox = (ComboBox)gdFiles.FindName(alControl[1].ToString());
                     if (int.Parse(cbbox.Text.Substring(7, 2)) == channel)
                     {
                         string strFileName = textbox.Text.Substring(textbox.Text.LastIndexOf("\\") + 1, textbox.Text.Length - (textbox.Text.LastIndexOf("\\") + 1));
@@ -385,7 +385,7 @@ namespace WPF_SignageUtility
         #endregion
 
         #region BA Query Function
-        private void backgroundWorker1_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
+        private void BwConnStatus_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             // A reload requested while the status worker was busy is carried out here, once the
             // worker has finished.
@@ -507,8 +507,8 @@ namespace WPF_SignageUtility
 
             try
             {
-                FileInfo fhandel = new FileInfo(tbDeviceBatchPath.Text);
-                if (fhandel.Exists)
+                FileInfo fi = new FileInfo(tbDeviceBatchPath.Text);
+                if (fi.Exists)
                 {
                     string strHead = "#Device#";
                     string strEnd = "#EndDevice#";
@@ -658,7 +658,7 @@ namespace WPF_SignageUtility
             ListDictionary DiActionPar = (ListDictionary)obj;
             string IP = (string)DiActionPar["IP"];
 
-            string WebService = string.Format("http://{0}/cgi-bin/debug?account=YOUR_ACCOUNT&password=YOUR_PASSWORD&action=snapshot", IP);
+            string snapshotURL = string.Format("http://{0}/cgi-bin/debug?account=YOUR_ACCOUNT&password=YOUR_PASSWORD&action=snapshot", IP);
             string LocalPath = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location);
             LocalPath += "\\Snapshot";
             if (!Directory.Exists(LocalPath)) Directory.CreateDirectory(LocalPath);
@@ -668,7 +668,7 @@ namespace WPF_SignageUtility
             bool IsConnect = HttpAPI.ConnectStatus(IP);
             if (IsConnect)
             {
-                HttpAPI.DownloadFile(WebService, LocalPath + "\\" + IP.Replace(".", "-") + ".png");
+                HttpAPI.DownloadFile(snapshotURL, LocalPath + "\\" + IP.Replace(".", "-") + ".png");
 
                 // Success is judged by the file existing afterwards, so a file left by an earlier
                 // download would also be opened.
@@ -789,7 +789,7 @@ namespace WPF_SignageUtility
                 dtDeviceLoad.Columns.Add(dataCol);
             }
             // A check already in progress is not restarted; this table is checked once it has
-            // completed (backgroundWorker1_RunWorkerCompleted).
+            // completed (BwConnStatus_RunWorkerCompleted).
             if (!BwConnStatus.IsBusy) BwConnStatus.RunWorkerAsync();
             else DeviceAddModify = true;
 

@@ -71,7 +71,7 @@ namespace WPF_SignageUtility
             // The signage tab has its own MouseUp handler. Home, Devices and System share
             // TabItem_MouseUp.
             btSignageDefault.Click += btSignageDefault_Click;
-            gdLayout.Loaded += cvLayout_Loaded;
+            gdLayout.Loaded += gdLayout_Loaded;
             // The layout radio buttons use Click rather than Checked, so these handlers run only
             // on a user click. Setting IsChecked in code does not trigger them.
             rbLayout1.Click += rbLayout1_Checked;
@@ -105,7 +105,7 @@ namespace WPF_SignageUtility
                 lbAllFiles_5, lbAllFiles_6, lbAllFiles_7, lbAllFiles_8
             };
             foreach (var fileList in fileLists)
-                fileList.MouseDoubleClick += listBox_MouseDoubleClick;
+                fileList.MouseDoubleClick += lbAllFiles_MouseDoubleClick;
 
             var updateGrids = new[]
             {

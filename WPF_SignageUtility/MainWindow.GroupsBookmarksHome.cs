@@ -29,8 +29,8 @@ namespace WPF_SignageUtility
         /// </summary>
         public List<Category> Categories
         {
-            get { return ab; }
-            set { ab = value; }
+            get { return _categories; }
+            set { _categories = value; }
         }
         #region#Group
 
@@ -51,9 +51,9 @@ namespace WPF_SignageUtility
                     string EndTag = "#EndSubgroup#";
                     // The 2 passed here matches the two columns read below.
                     GroupTable = CommonFunction.TxtToDataTable(tbGroupBatchPath.Text, 2, BeginTag, EndTag);
-                    ListDictionary dict1 = new ListDictionary();
+                    ListDictionary DBPar = new ListDictionary();
                     strSQL = string.Empty;
-                    bool DoCommand = true;
+                    bool bResult = true;
                     if (GroupTable.Rows.Count > 0)
                     {
                         // Every row adds its own insert statement, and all of them go to the
@@ -62,8 +62,8 @@ namespace WPF_SignageUtility
                         // @Description0, row 1 uses @GroupName1, and so on.
                         for (int i = 0; i < GroupTable.Rows.Count; i++)
                         {
-                            dict1.Add("GroupName" + i, GroupTable.Rows[i]["Subgroup Name"].ToString());
-                            dict1.Add("Description" + i, GroupTable.Rows[i]["Description"].ToString());
+                            DBPar.Add("GroupName" + i, GroupTable.Rows[i]["Subgroup Name"].ToString());
+                            DBPar.Add("Description" + i, GroupTable.Rows[i]["Description"].ToString());
                             strSQL += " insert into c_Group set ";
                             strSQL += " GroupName=@GroupName" + i + ", Description=@Description" + i + " ";
                             // A row whose key already exists updates that record instead of
@@ -73,8 +73,8 @@ namespace WPF_SignageUtility
                         }
                         // The grid and the current language are refreshed only when UpdateDB
                         // returns true. On false, the grid keeps what it showed before.
-                        DoCommand = API.DB.UpdateDB(strSQL, dict1);
-                        if (DoCommand)
+                        bResult = API.DB.UpdateDB(strSQL, DBPar);
+                        if (bResult)
                         {
                             LoadGroupInfo();
                             BindCurrentLang(cbMutiLang.Text);
@@ -127,7 +127,7 @@ namespace WPF_SignageUtility
             // in that view.
             DataTable _dtDGitem = CommonFunction.DataviewToDatatable(dv);
             string strSQL = string.Empty;
-            ListDictionary dict1 = new ListDictionary();
+            ListDictionary DBPar = new ListDictionary();
             for (int i = 0; i < _dtDGitem.Rows.Count; i++)
             {
                 if (_dtDGitem.Rows[i]["Remove"].Equals(true))
@@ -139,15 +139,15 @@ namespace WPF_SignageUtility
                     strSQL += " where  Groupid=(select Groupid from c_Group where GroupName=@GroupName" + i + "); ";
                     strSQL += " delete from c_Group ";
                     strSQL += " where  GroupName=@GroupName" + i + "; ";
-                    dict1.Add("GroupName" + i, _dtDGitem.Rows[i]["GroupName"].ToString());
+                    DBPar.Add("GroupName" + i, _dtDGitem.Rows[i]["GroupName"].ToString());
                 }
             }
             // An empty statement means no row was ticked. The user is prompted instead of running
             // an empty batch.
             if (!strSQL.Equals(string.Empty))
             {
-                bool DoCommand = API.DB.UpdateDB(strSQL, dict1);
-                if(DoCommand)
+                bool bResult = API.DB.UpdateDB(strSQL, DBPar);
+                if(bResult)
                     LoadGroupInfo();
             }
             else
@@ -267,8 +267,8 @@ namespace WPF_SignageUtility
             string strSQL = string.Empty;
             strSQL += " select Groupid, Groupname, Description ";
             strSQL += " from c_group ";
-            ListDictionary dict1 = new ListDictionary();
-            dtLoad = API.DB.SelectDB(strSQL, dict1);
+            ListDictionary DBPar = new ListDictionary();
+            dtLoad = API.DB.SelectDB(strSQL, DBPar);
             return dtLoad;
         }
 
@@ -285,9 +285,9 @@ namespace WPF_SignageUtility
             strSQL += " left join l_dev_group l on d.DeviceID =l.DeviceID ";
             strSQL += " where l.GroupID=@groupid ";
             strSQL += " order by d.aliasname ";
-            ListDictionary dict1 = new ListDictionary();
-            dict1.Add("groupid", GroupID);
-            dtLoad = API.DB.SelectDB(strSQL, dict1);
+            ListDictionary DBPar = new ListDictionary();
+            DBPar.Add("groupid", GroupID);
+            dtLoad = API.DB.SelectDB(strSQL, DBPar);
             return dtLoad;
         }
         void BwDeviceList_ProgressChanged(object sender, ProgressChangedEventArgs e)
@@ -338,7 +338,7 @@ namespace WPF_SignageUtility
         /// </summary>
         private void UpdateGroupDefault(bool bNotice)
         {
-            ListDictionary dict1 = new ListDictionary()
+            ListDictionary DBPar = new ListDictionary()
             {
                 {"GroupName", TbDefGroupName.Text},{"UUID", CurrentUUID}
             };
@@ -350,7 +350,7 @@ namespace WPF_SignageUtility
             strSQL += " GroupName=@GroupName ";
             if (!bNotice)
                 strSQL += " /*Without Msg*/ ";
-            API.DB.UpdateDB(strSQL, dict1);
+            API.DB.UpdateDB(strSQL, DBPar);
         }
 
         private void tbkGroupUploadSample_MouseUpEvent(object sender, EventArgs e)
@@ -402,7 +402,7 @@ namespace WPF_SignageUtility
                 DataView dv = dgBm.ItemsSource as DataView;
                 DataTable _dtDGitem = CommonFunction.DataviewToDatatable(dv);
                 string strSQL = string.Empty;
-                ListDictionary dict1 = new ListDictionary();
+                ListDictionary DBPar = new ListDictionary();
                 for (int i = 0; i < _dtDGitem.Rows.Count; i++)
                 {
                     if (_dtDGitem.Rows[i]["Remove"].Equals(true))
@@ -411,13 +411,13 @@ namespace WPF_SignageUtility
                         strSQL += " where  Bookmarkid=(select Bookmarkid from c_Bookmark where BookmarkName=@BookmarkName" + i + "); ";
                         strSQL += " delete from c_Bookmark ";
                         strSQL += " where  BookmarkName=@BookmarkName" + i + "; ";
-                        dict1.Add("BookmarkName" + i, _dtDGitem.Rows[i]["BookmarkName"].ToString());
+                        DBPar.Add("BookmarkName" + i, _dtDGitem.Rows[i]["BookmarkName"].ToString());
                     }
                 }
                 if (!strSQL.Equals(string.Empty))
                 {
-                    bool DoCommand = API.DB.UpdateDB(strSQL, dict1);
-                    if (DoCommand)
+                    bool bResult = API.DB.UpdateDB(strSQL, DBPar);
+                    if (bResult)
                         LoadBmInfo();
                     
                 }
@@ -504,24 +504,24 @@ namespace WPF_SignageUtility
                     string BeginTag = "#Group#";
                     string EndTag = "#EndGroup#";
                     GroupTable = CommonFunction.TxtToDataTable(tbBmBatchPath.Text, 2, BeginTag, EndTag);
-                    ListDictionary dict1 = new ListDictionary();
+                    ListDictionary DBPar = new ListDictionary();
                     strSQL = string.Empty;
-                    bool DoCommand = true;
+                    bool bResult = true;
                     if (GroupTable.Rows.Count > 0)
                     {
                         // Each row's parameters carry the row index, as in the subgroup batch, so
                         // all inserts run in one call without name clashes.
                         for (int i = 0; i < GroupTable.Rows.Count; i++)
                         {
-                            dict1.Add("BookmarkName" + i, GroupTable.Rows[i]["Group Name"].ToString());
-                            dict1.Add("Description" + i, GroupTable.Rows[i]["Description"].ToString());
+                            DBPar.Add("BookmarkName" + i, GroupTable.Rows[i]["Group Name"].ToString());
+                            DBPar.Add("Description" + i, GroupTable.Rows[i]["Description"].ToString());
                             strSQL += " insert into c_bookmark set ";
                             strSQL += " BookmarkName=@BookmarkName" + i + ", Description=@Description" + i + " ";
                             strSQL += " on DUPLICATE key update ";
                             strSQL += " BookmarkName=@BookmarkName" + i + ", Description=@Description" + i + "; ";
                         }
-                        DoCommand = API.DB.UpdateDB(strSQL, dict1);
-                        if (DoCommand)
+                        bResult = API.DB.UpdateDB(strSQL, DBPar);
+                        if (bResult)
                         {
                             LoadBmInfo();
                             BindCurrentLang(cbMutiLang.Text);
@@ -569,7 +569,7 @@ namespace WPF_SignageUtility
 
         private void UpdateBmDefault(bool bNotice)
         {
-            ListDictionary dict1 = new ListDictionary()
+            ListDictionary DBPar = new ListDictionary()
             {
                 {"BookmarkName", TbDefBmName.Text},{"UUID", CurrentUUID}
             };
@@ -582,7 +582,7 @@ namespace WPF_SignageUtility
             strSQL += " BookmarkName=@BookmarkName ";
             if (!bNotice)
                 strSQL += " /*Without Msg*/ ";
-            API.DB.UpdateDB(strSQL, dict1);
+            API.DB.UpdateDB(strSQL, DBPar);
         }
 
         /// <summary>
@@ -659,8 +659,8 @@ namespace WPF_SignageUtility
             string strSQL = string.Empty;
             strSQL += " select Bookmarkid, Bookmarkname, Description ";
             strSQL += " from c_bookmark ";
-            ListDictionary dict1 = new ListDictionary();
-            dtLoad = API.DB.SelectDB(strSQL, dict1);
+            ListDictionary DBPar = new ListDictionary();
+            dtLoad = API.DB.SelectDB(strSQL, DBPar);
             return dtLoad;
         }
         void BwGroupList_ProgressChanged(object sender, ProgressChangedEventArgs e)
@@ -675,22 +675,22 @@ namespace WPF_SignageUtility
         void BwGroupList_DoWork(object sender, DoWorkEventArgs e)
         {
             DataTable dtLoad = new DataTable();
-            string strDevList = string.Empty;
+            string strGroupList = string.Empty;
             DataTable dtBm = dtBmLoad;
             e.Result = dtBm;
             for (int i = 0; i < dtBm.Rows.Count; i++)
             {
                 dtLoad = GetLinkGroupBm(dtBm.Rows[i]["Bookmarkid"].ToString());
-                strDevList = string.Empty;
+                strGroupList = string.Empty;
 
                 for (int j = 0; j < dtLoad.Rows.Count; j++)
                 {
                     if (!(dtLoad.Rows.Count == j + 1))
-                        strDevList = strDevList + dtLoad.Rows[j]["groupname"].ToString() + ", ";
+                        strGroupList = strGroupList + dtLoad.Rows[j]["groupname"].ToString() + ", ";
                     else
-                        strDevList += dtLoad.Rows[j]["groupname"].ToString();
+                        strGroupList += dtLoad.Rows[j]["groupname"].ToString();
                 }
-                Dispatcher.Invoke(new Action(() => dtBm.Rows[i]["GroupList"] = strDevList));
+                Dispatcher.Invoke(new Action(() => dtBm.Rows[i]["GroupList"] = strGroupList));
             }
             BwGroupList.ReportProgress(100);
         }
@@ -712,9 +712,9 @@ namespace WPF_SignageUtility
             strSQL += " where l.bookmarkid=@bookmarkid ";
             strSQL += " order by c.groupname ";
 
-            ListDictionary dict1 = new ListDictionary();
-            dict1.Add("bookmarkid", BmID);
-            dtLoad = API.DB.SelectDB(strSQL, dict1);
+            ListDictionary DBPar = new ListDictionary();
+            DBPar.Add("bookmarkid", BmID);
+            dtLoad = API.DB.SelectDB(strSQL, DBPar);
             return dtLoad;
         }
         #endregion
@@ -740,12 +740,12 @@ namespace WPF_SignageUtility
         {
             dtHomeLoad = dtHomeBM();
 
-            Hashtable subHt = new Hashtable();
-            Hashtable subsubHt = new Hashtable();
+            Hashtable htGroups = new Hashtable();
+            Hashtable htDevices = new Hashtable();
 
             DataTable dtGroup = new DataTable();
 
-            ArrayList CateObject = new ArrayList();
+            ArrayList alDevice = new ArrayList();
 
             DataTable dtDevDetailInfo = new DataTable();
             Categories = new List<Category>();
@@ -770,15 +770,15 @@ namespace WPF_SignageUtility
                         //Build Dep ---
                         if (!string.IsNullOrEmpty(dtRawData.Rows[i]["AliasName"].ToString()) && !string.IsNullOrEmpty(dtRawData.Rows[i]["IP"].ToString()))
                         {
-                            CateObject.Add(dtRawData.Rows[i]["AliasName"].ToString());
-                            CateObject.Add(dtRawData.Rows[i]["IP"].ToString());
+                            alDevice.Add(dtRawData.Rows[i]["AliasName"].ToString());
+                            alDevice.Add(dtRawData.Rows[i]["IP"].ToString());
                             // j numbers the devices inside the current subgroup from 1. For
                             // example, the second device of a subgroup is stored under "2".
-                            subsubHt.Add(j.ToString(), CateObject);
+                            htDevices.Add(j.ToString(), alDevice);
                             // A new ArrayList is needed for each device because the stored list is
                             // held by reference. Reusing one list would make every entry share the
                             // same pair.
-                            CateObject = new ArrayList();
+                            alDevice = new ArrayList();
                             j = j + 1;
                         }
                         //Build Dep End---
@@ -787,18 +787,18 @@ namespace WPF_SignageUtility
                     {
                         // A subgroup is stored only if it holds at least one device, so subgroups
                         // with no devices do not appear under this bookmark.
-                        if (subsubHt.Count > 0)
-                            subHt.Add(strCurGroup, subsubHt);
+                        if (htDevices.Count > 0)
+                            htGroups.Add(strCurGroup, htDevices);
 
                         strCurGroup = dtRawData.Rows[i]["groupname"].ToString();
                         j = 1;
-                        subsubHt = new Hashtable();
+                        htDevices = new Hashtable();
                         if (!string.IsNullOrEmpty(dtRawData.Rows[i]["AliasName"].ToString()) && !string.IsNullOrEmpty(dtRawData.Rows[i]["IP"].ToString()))
                         {
-                            CateObject.Add(dtRawData.Rows[i]["AliasName"].ToString());
-                            CateObject.Add(dtRawData.Rows[i]["IP"].ToString());
-                            subsubHt.Add(j.ToString(), CateObject);
-                            CateObject = new ArrayList();
+                            alDevice.Add(dtRawData.Rows[i]["AliasName"].ToString());
+                            alDevice.Add(dtRawData.Rows[i]["IP"].ToString());
+                            htDevices.Add(j.ToString(), alDevice);
+                            alDevice = new ArrayList();
                             j = j + 1;
                         }
                     }
@@ -808,12 +808,12 @@ namespace WPF_SignageUtility
                     // When the bookmark name changes, the open subgroup and the whole bookmark are
                     // flushed before the new row is handled. A bookmark with no stored subgroups
                     // still becomes a Category with an empty table.
-                    if (subsubHt.Count > 0)
-                        subHt.Add(strCurGroup, subsubHt);
+                    if (htDevices.Count > 0)
+                        htGroups.Add(strCurGroup, htDevices);
                     j = 1;
-                    subsubHt = new Hashtable();
-                    Categories.Add(new Category(strCurBM, subHt));
-                    subHt = new Hashtable();
+                    htDevices = new Hashtable();
+                    Categories.Add(new Category(strCurBM, htGroups));
+                    htGroups = new Hashtable();
                     strCurBM = dtRawData.Rows[i]["bookmarkname"].ToString();
                     strCurGroup = dtRawData.Rows[i]["groupname"].ToString();
                     if (string.IsNullOrEmpty(strCurGroup) || strCurGroup.Equals(dtRawData.Rows[i]["groupname"].ToString()))
@@ -822,26 +822,26 @@ namespace WPF_SignageUtility
                         //Build Dep ---
                         if (!string.IsNullOrEmpty(dtRawData.Rows[i]["AliasName"].ToString()) && !string.IsNullOrEmpty(dtRawData.Rows[i]["IP"].ToString()))
                         {
-                            CateObject.Add(dtRawData.Rows[i]["AliasName"].ToString());
-                            CateObject.Add(dtRawData.Rows[i]["IP"].ToString());
-                            subsubHt.Add(j.ToString(), CateObject);
-                            CateObject = new ArrayList();
+                            alDevice.Add(dtRawData.Rows[i]["AliasName"].ToString());
+                            alDevice.Add(dtRawData.Rows[i]["IP"].ToString());
+                            htDevices.Add(j.ToString(), alDevice);
+                            alDevice = new ArrayList();
                             j = j + 1;
                         }
                         //Build Dep End---
                     }
                     else
                     {
-                        subHt.Add(strCurGroup, subsubHt);
+                        htGroups.Add(strCurGroup, htDevices);
                         strCurGroup = dtRawData.Rows[i]["groupname"].ToString();
                         j = 1;
-                        subsubHt = new Hashtable();
+                        htDevices = new Hashtable();
                         if (!string.IsNullOrEmpty(dtRawData.Rows[i]["AliasName"].ToString()) && !string.IsNullOrEmpty(dtRawData.Rows[i]["IP"].ToString()))
                         {
-                            CateObject.Add(dtRawData.Rows[i]["AliasName"].ToString());
-                            CateObject.Add(dtRawData.Rows[i]["IP"].ToString());
-                            subsubHt.Add(j.ToString(), CateObject);
-                            CateObject = new ArrayList();
+                            alDevice.Add(dtRawData.Rows[i]["AliasName"].ToString());
+                            alDevice.Add(dtRawData.Rows[i]["IP"].ToString());
+                            htDevices.Add(j.ToString(), alDevice);
+                            alDevice = new ArrayList();
                             j = j + 1;
                         }
                     }
@@ -850,13 +850,13 @@ namespace WPF_SignageUtility
                 // bookmark are closed here. Without this, the final bookmark would never be added.
                 if (dtRawData.Rows.Count == i + 1)
                 {
-                    if (subsubHt.Count > 0)
-                        subHt.Add(strCurGroup, subsubHt);
+                    if (htDevices.Count > 0)
+                        htGroups.Add(strCurGroup, htDevices);
                     strCurGroup = dtRawData.Rows[i]["groupname"].ToString();
                     j = 1;
-                    subsubHt = new Hashtable();
-                    Categories.Add(new Category(strCurBM, subHt));
-                    subHt = new Hashtable();
+                    htDevices = new Hashtable();
+                    Categories.Add(new Category(strCurBM, htGroups));
+                    htGroups = new Hashtable();
                 }
             }
             // The status worker is started only when it is idle. Its ProgressChanged is the point
@@ -877,7 +877,7 @@ namespace WPF_SignageUtility
         private DataTable dtGetHomeRawData()
         {
             DataTable dtLoad=new DataTable();
-            ListDictionary dict1 = new ListDictionary();
+            ListDictionary DBPar = new ListDictionary();
 
             string strSQL = string.Empty;
             strSQL += " select a.bookmarkname, a.groupname,d.AliasName, d.IP ";
@@ -890,7 +890,7 @@ namespace WPF_SignageUtility
             strSQL += " left join (select l.GroupID, l.deviceid, c.AliasName, c.IP from l_dev_group l left join c_device c on l.DeviceID =c.DeviceID)d ";
             strSQL += " on a.groupid=d.groupid order by a.bookmarkname, a.groupname, d.aliasname ";
             
-            dtLoad = API.DB.SelectDB(strSQL, dict1);
+            dtLoad = API.DB.SelectDB(strSQL, DBPar);
             return dtLoad;
         }
 
@@ -901,8 +901,8 @@ namespace WPF_SignageUtility
             string strSQL = string.Empty;
             strSQL += " select Groupname, groupid ";
             strSQL += " from c_group order by groupname";
-            ListDictionary dict1 = new ListDictionary();
-            dtLoad = API.DB.SelectDB(strSQL, dict1);
+            ListDictionary DBPar = new ListDictionary();
+            dtLoad = API.DB.SelectDB(strSQL, DBPar);
             return dtLoad;
         }
 
@@ -912,9 +912,9 @@ namespace WPF_SignageUtility
         /// </summary>
         private void btHomeECD_Click(object sender, RoutedEventArgs e)
         {
-            System.Windows.Controls.Button T = (System.Windows.Controls.Button)sender;
-            string test = T.ToolTip.ToString();
-            TaskHistory TaskHistory = new TaskHistory(test);
+            System.Windows.Controls.Button bt = (System.Windows.Controls.Button)sender;
+            string strIP = bt.ToolTip.ToString();
+            TaskHistory TaskHistory = new TaskHistory(strIP);
             TaskHistory.Show();
         }
 
@@ -924,8 +924,8 @@ namespace WPF_SignageUtility
             string strSQL = string.Empty;
             strSQL += " select bookmarkname, bookmarkid ";
             strSQL += " from c_bookmark order by bookmarkname";
-            ListDictionary dict1 = new ListDictionary();
-            dtLoad = API.DB.SelectDB(strSQL, dict1);
+            ListDictionary DBPar = new ListDictionary();
+            dtLoad = API.DB.SelectDB(strSQL, DBPar);
             return dtLoad;
         }
 
@@ -936,9 +936,9 @@ namespace WPF_SignageUtility
             strSQL += " select l.deviceid, c.AliasName, c.IP  ";
             strSQL += " from l_dev_group l left join c_device c on l.DeviceID =c.DeviceID ";
             strSQL += " where l.groupid=@groupid ";
-            ListDictionary dict1 = new ListDictionary();
-            dict1.Add("groupid", GroupId);
-            dtLoad = API.DB.SelectDB(strSQL, dict1);
+            ListDictionary DBPar = new ListDictionary();
+            DBPar.Add("groupid", GroupId);
+            dtLoad = API.DB.SelectDB(strSQL, DBPar);
             return dtLoad;
         }
 

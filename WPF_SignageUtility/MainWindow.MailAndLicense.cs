@@ -17,9 +17,9 @@ namespace WPF_SignageUtility
     public partial class MainWindow : Window
     {
         /*
-         * (method) SendTextMail: 寄出郵件
+         * (method) SendTestMail: 寄出郵件
          */
-        private void SendTextMail()
+        private void SendTestMail()
         {
             // The SMTP settings come from the form as typed, so a test mail checks exactly what
             // will later be saved.
@@ -51,7 +51,7 @@ namespace WPF_SignageUtility
                 }
                 // int.Parse throws on an empty or out-of-range port. TextInt_TextChanged keeps the
                 // port box to digits only, but cannot stop a value above int.MaxValue.
-                bool Status = HttpAPI.SendMail("Test", MailServer, int.Parse(Port), SSL, Account, Password, "Digital Signage Management Test Mail", TextMail(), Account, "Digital Signage Management", reciver);
+                bool Status = HttpAPI.SendMail("Test", MailServer, int.Parse(Port), SSL, Account, Password, "Digital Signage Management Test Mail", TestMailBody(), Account, "Digital Signage Management", reciver);
                 
                 // A successful test locks the settings and swaps Test for Unlock. The setup button
                 // is enabled only in this locked state (see MailLock), so settings can only be
@@ -134,7 +134,7 @@ namespace WPF_SignageUtility
                 else
                     s_title = "Digital Signage Station - The Task uploaded successfully";
 
-                // The task ID is passed as the first argument, where SendTextMail passes "Test".
+                // The task ID is passed as the first argument, where SendTestMail passes "Test".
                 bool Status = HttpAPI.SendMail(TaskID, MailServer, int.Parse(Port), SSL, Account, Password, s_title, MailRespone(TaskID), Account, "Digital Signage Station", reciver);
             }
 
@@ -169,7 +169,7 @@ namespace WPF_SignageUtility
                             <body>
                             <p>Dear Customers, </p>";
 
-            Mail += "<p>Task Name: " + DisplayTaskName(TaskID, CurrentUUID) + "</p>";
+            Mail += "<p>Task Name: " + GetTaskName(TaskID, CurrentUUID) + "</p>";
             
             Mail += "<p>Content</p>";
             Mail += "<p>" + BindSignageContent(TaskID, CurrentUUID) + "</p></br>";
@@ -210,9 +210,9 @@ namespace WPF_SignageUtility
         }
 
         /*
-         * (mMethod) DisplayTaskName: 顯示任務概要
+         * (mMethod) GetTaskName: 顯示任務概要
          */
-        private string DisplayTaskName(string sTaskID, string CurrentUUID)
+        private string GetTaskName(string sTaskID, string CurrentUUID)
         {
             DataTable dt = new DataTable();
             ListDictionary list = new ListDictionary();
@@ -243,20 +243,20 @@ namespace WPF_SignageUtility
          */
         private string BindSignageContent(string TaskID, string CurrentUUID)
         {
-            DataTable dtTAKCH = new DataTable();
+            DataTable dtTaskCH = new DataTable();
 
             string sMail = string.Empty;
             string CH = string.Empty;
             string FileName = string.Empty;
 
-            dtTAKCH = dtGetTaskCH(TaskID, CurrentUUID);
+            dtTaskCH = dtGetTaskCH(TaskID, CurrentUUID);
 
             // Rows must arrive ordered by channel and then sequence (see dtGetTaskCH). Grouping
             // only compares each row with the previous channel, so unordered rows would repeat
             // "Channel n:" headings.
-            for (int j = 0; j < dtTAKCH.Rows.Count; j++)
+            for (int j = 0; j < dtTaskCH.Rows.Count; j++)
             {
-                FileName = dtTAKCH.Rows[j]["FileName"].ToString();
+                FileName = dtTaskCH.Rows[j]["FileName"].ToString();
 
                 // The directory is dropped, keeping the text after the last backslash. A backslash
                 // at index 0 is left in place because the check is > 0.
@@ -267,14 +267,14 @@ namespace WPF_SignageUtility
 
                 // A new channel starts a new "Channel n:" group. Further files on the same channel
                 // are joined with ", ", and each group after the first is preceded by </br>.
-                if (CH.Equals(string.Empty) || !CH.Equals(dtTAKCH.Rows[j]["Channel"].ToString()))
+                if (CH.Equals(string.Empty) || !CH.Equals(dtTaskCH.Rows[j]["Channel"].ToString()))
                 {
                     if (!CH.Equals(string.Empty))
                     {
                         sMail += "</br>";
                     }
 
-                    sMail += "Channel " + dtTAKCH.Rows[j]["Channel"].ToString() + ": ";
+                    sMail += "Channel " + dtTaskCH.Rows[j]["Channel"].ToString() + ": ";
                 }
                 else
                 {
@@ -287,9 +287,9 @@ namespace WPF_SignageUtility
                 // rows (1,a.mp4), (1,b.jpg,10), (2,c.mp4) give "Channel 1: a.mp4,
                 // b.jpg<10></br>Channel 2: c.mp4".
                 if (FileName.Contains(".jpg"))
-                    sMail += "<" + dtTAKCH.Rows[j]["DwellTime"].ToString() + ">";
+                    sMail += "<" + dtTaskCH.Rows[j]["DwellTime"].ToString() + ">";
 
-                CH = dtTAKCH.Rows[j]["Channel"].ToString();
+                CH = dtTaskCH.Rows[j]["Channel"].ToString();
 
             }
 
@@ -301,7 +301,7 @@ namespace WPF_SignageUtility
          */
         private DataTable dtGetTaskCH(string sTaskID, string CurrentUUID)
         {
-            DataTable dtTAKCH = new DataTable();
+            DataTable dtTaskCH = new DataTable();
             ListDictionary list = new ListDictionary();
             string sql = string.Empty;
 
@@ -311,9 +311,9 @@ namespace WPF_SignageUtility
             list.Add("taskid", sTaskID);
             list.Add("uuid", CurrentUUID);
 
-            dtTAKCH = DB.SelectDB(sql, list);
+            dtTaskCH = DB.SelectDB(sql, list);
 
-            return dtTAKCH;
+            return dtTaskCH;
         }
 
 
@@ -328,7 +328,7 @@ namespace WPF_SignageUtility
             DataTable dt = new DataTable();
             dt = CreateDTFormat();//固定表格資訊
 
-            ArrayList dtexist = new ArrayList();
+            ArrayList alReportedAlias = new ArrayList();
 
             DataTable dtdistinct = dtExeECDLink(TaskID, CurrentUUID);
 
@@ -339,9 +339,9 @@ namespace WPF_SignageUtility
 
                 // Only the first row for each alias is used. dtExeECDLink orders by aliasname and
                 // starttime desc, so this is the latest run for that device.
-                if (!dtexist.Contains(sAliasName))
+                if (!alReportedAlias.Contains(sAliasName))
                 {
-                    dtexist.Add(sAliasName);
+                    alReportedAlias.Add(sAliasName);
 
                     // Times are reformatted as yyyy/MM/dd HH:mm:ss. dtECDHisIP parses them back
                     // with date_format, so the format must stay parseable by MySQL.
@@ -354,9 +354,9 @@ namespace WPF_SignageUtility
                     // Steps with success markers start false and need a completion message.
                     // Connection and channel start true and are cleared only by an explicit
                     // failure message.
-                    bool con = false;//轉檔
-                    bool comp = false;//壓縮
-                    bool conn = true;//連線
+                    bool conversion = false;//轉檔
+                    bool compression = false;//壓縮
+                    bool connection = true;//連線
                     bool upload = false;//上傳檔案
                     bool layout = false;//上傳 layout
                     bool channel = true;//上傳 channel
@@ -370,12 +370,12 @@ namespace WPF_SignageUtility
                         // the single ellipsis character, not three dots, and must match the stored
                         // text exactly.
                         if (status.Contains("Conversion Completed"))
-                            con = true;
+                            conversion = true;
                         if (status.Contains("Compression Completed"))
-                            comp = true;
+                            compression = true;
                         if (status.Contains("Connection Failed"))
                         {
-                            conn = false;
+                            connection = false;
                         }
 
                         if (status.Contains("Uploading Files…"))
@@ -416,13 +416,13 @@ namespace WPF_SignageUtility
                     // are "X", and Status is "V" only when all seven steps passed. For example,
                     // conversion and compression done but "Connection Failed" gives V, V, then X
                     // for every later column.
-                    if (con)
+                    if (conversion)
                     {
                         dr["Conversion"] = "V";
-                        if (comp)
+                        if (compression)
                         {
                             dr["Compression"] = "V";
-                            if (conn)
+                            if (connection)
                             {
                                 dr["Connection"] = "V";
                                 if (upload)
@@ -778,9 +778,9 @@ namespace WPF_SignageUtility
         }
 
         /*
-         * (method) TextMail : 郵件內容
+         * (method) TestMailBody : 郵件內容
          */
-        private string TextMail()
+        private string TestMailBody()
         {
             string EmailBody = string.Empty;
 

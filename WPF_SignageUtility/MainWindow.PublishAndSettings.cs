@@ -619,13 +619,13 @@ namespace WPF_SignageUtility
             if (WPF_SignageUtility.API.DB.DBCanWork(ConnInfo))
             {
                 string executableLocation = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location);
-                string jsonFilePath = Path.Combine(executableLocation, @"System.ini");
-                FileInfo jon_file = new FileInfo(jsonFilePath);
-                if (jon_file.Exists)
+                string systemIniPath = Path.Combine(executableLocation, @"System.ini");
+                FileInfo systemIniFile = new FileInfo(systemIniPath);
+                if (systemIniFile.Exists)
                 {
                     // The new settings are written to System.ini before DBConnInfo runs, so the
                     // reload reads the values just entered.
-                    CommonFunction.HashtableToTxt(jsonFilePath, "[MariaDBSetup]", "[EndMariaDBSetup]", htDBConn);
+                    CommonFunction.HashtableToTxt(systemIniPath, "[MariaDBSetup]", "[EndMariaDBSetup]", htDBConn);
 
                     WPF_SignageUtility.API.DB.DBConnInfo();
                     CommonFunction.SaveDBUUID(CurrentUUID);
@@ -639,9 +639,9 @@ namespace WPF_SignageUtility
                 else
                 {
                     if (htCurrentMutiMsg.Contains("M50"))
-                        MessageBox.Show(jsonFilePath + "  " + htCurrentMutiMsg["M50"].ToString());
+                        MessageBox.Show(systemIniPath + "  " + htCurrentMutiMsg["M50"].ToString());
                     else
-                        MessageBox.Show(jsonFilePath + " This file does not exist.");
+                        MessageBox.Show(systemIniPath + " This file does not exist.");
                     // A missing System.ini closes the application.
                     bwLoading.ReportProgress(1);
                 }
@@ -754,10 +754,10 @@ namespace WPF_SignageUtility
         private void ReadDBInfo()
         {
             string executableLocation = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location);
-            string timesFilePath = Path.Combine(executableLocation, @"System.ini");
+            string systemIniPath = Path.Combine(executableLocation, @"System.ini");
             // Only keys that are present overwrite the fields. Missing keys leave the current text
             // unchanged.
-            Hashtable ht = CommonFunction.TxtToHashtable(timesFilePath, "[MariaDBSetup]", "[EndMariaDBSetup]");
+            Hashtable ht = CommonFunction.TxtToHashtable(systemIniPath, "[MariaDBSetup]", "[EndMariaDBSetup]");
             if (ht.Contains("server")) tbDBHostName.Text = ht["server"].ToString();
             if (ht.Contains("database")) tbDBDatabase.Text = ht["database"].ToString();
             if (ht.Contains("userid")) tbDBAccount.Text = ht["userid"].ToString();
@@ -826,9 +826,9 @@ namespace WPF_SignageUtility
             ListBox lbx = (ListBox)sender;
             if (lbx.Items.Count > 0 && lbx.SelectedValue != null)
             {
-                string SelectedValue = lbx.SelectedValue.ToString().Substring(lbx.SelectedValue.ToString().LastIndexOf(":") + 2, lbx.SelectedValue.ToString().Length - (lbx.SelectedValue.ToString().LastIndexOf(":") + 2));
-                htMail.Remove(SelectedValue);
-                ListDictionary lsParam = new ListDictionary { { "Mail", SelectedValue }, { "UUID", CurrentUUID } };
+                string sMailAddr = lbx.SelectedValue.ToString().Substring(lbx.SelectedValue.ToString().LastIndexOf(":") + 2, lbx.SelectedValue.ToString().Length - (lbx.SelectedValue.ToString().LastIndexOf(":") + 2));
+                htMail.Remove(sMailAddr);
+                ListDictionary lsParam = new ListDictionary { { "Mail", sMailAddr }, { "UUID", CurrentUUID } };
                 WPF_SignageUtility.API.DB.UpdateDB(" delete from c_mailgroup where Mail=@Mail and UUID=@UUID ", lsParam);
                 lbx.Items.RemoveAt(lbx.SelectedIndex);
             }
@@ -847,12 +847,12 @@ namespace WPF_SignageUtility
             lsParam.Add("Account", tbMailAccount.Text);
             lsParam.Add("Password", pwMailPW.Password);
             lsParam.Add("UUID", CurrentUUID);
-            string Value = string.Empty;
-            Value += " insert into c_defaultsetting set ";
-            Value += " DefaultType='Mail', UUID=@UUID, ";
-            Value += " AliasName=@Host, Port=@Port, Account=@Account, Password=@Password, MailSSL=@MailSSL ";
-            Value += " on DUPLICATE key update ";
-            Value += " AliasName=@Host, Port=@Port, Account=@Account, Password=@Password, MailSSL=@MailSSL ; ";
+            string strSql = string.Empty;
+            strSql += " insert into c_defaultsetting set ";
+            strSql += " DefaultType='Mail', UUID=@UUID, ";
+            strSql += " AliasName=@Host, Port=@Port, Account=@Account, Password=@Password, MailSSL=@MailSSL ";
+            strSql += " on DUPLICATE key update ";
+            strSql += " AliasName=@Host, Port=@Port, Account=@Account, Password=@Password, MailSSL=@MailSSL ; ";
 
             // A running index gives each recipient its own pair of parameter names within the
             // single batch.
@@ -861,18 +861,18 @@ namespace WPF_SignageUtility
             {
                 lsParam.Add("MailName" + nMail, htMail[key].ToString());
                 lsParam.Add("MailAddr" + nMail, key);
-                Value += " insert into c_mailgroup set ";
-                Value += " Name=@MailName" + nMail + ", Mail=@MailAddr" + nMail + ", UUID=@UUID ";
-                Value += " on DUPLICATE key update ";
-                Value += " Name=@MailName" + nMail + ", Mail=@MailAddr" + nMail + ", UUID=@UUID; ";
+                strSql += " insert into c_mailgroup set ";
+                strSql += " Name=@MailName" + nMail + ", Mail=@MailAddr" + nMail + ", UUID=@UUID ";
+                strSql += " on DUPLICATE key update ";
+                strSql += " Name=@MailName" + nMail + ", Mail=@MailAddr" + nMail + ", UUID=@UUID; ";
                 nMail++;
             }
-            WPF_SignageUtility.API.DB.UpdateDB(Value, lsParam);
+            WPF_SignageUtility.API.DB.UpdateDB(strSql, lsParam);
         }
 
         private void btMailTest_Click(object sender, RoutedEventArgs e)
         {
-            SendTextMail();
+            SendTestMail();
         }
 
         private void btMailUnlock_Click(object sender, RoutedEventArgs e)

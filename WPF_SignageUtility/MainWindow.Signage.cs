@@ -109,7 +109,7 @@ namespace WPF_SignageUtility
         /// Appends the chosen file to the channel table with the next PlayerOrder. Images get a
         /// dwell time of 5; videos get none, because SaveTaskChannelFile does not read it for them.
         /// </summary>
-        private void listBox_MouseDoubleClick(object sender, MouseButtonEventArgs e)
+        private void lbAllFiles_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
             ListBox lb = (ListBox)sender;
             ListBoxItem item = lb.SelectedItem as ListBoxItem;
@@ -142,7 +142,7 @@ namespace WPF_SignageUtility
         {
             DataRowView drv = e.Row.Item as DataRowView;
             if (drv != null && drv.Row.Table.Columns.Contains("PlayerOrder"))
-                tempSeq = drv["PlayerOrder"].ToString();
+                strOldOrder = drv["PlayerOrder"].ToString();
         }
 
         /// <summary>
@@ -169,7 +169,7 @@ namespace WPF_SignageUtility
             }
             else if (strColumn == "PlayerOrder")
             {
-                if (int.TryParse(tb.Text, out nValue) && nValue.ToString() != tempSeq)
+                if (int.TryParse(tb.Text, out nValue) && nValue.ToString() != strOldOrder)
                 {
                     htFileSort["Grid"] = sender;
                     htFileSort["Row"] = drv.Row;

@@ -51,7 +51,7 @@ namespace WPF_SignageUtility
             BwConnStatus.WorkerReportsProgress = true;
             BwConnStatus.DoWork += BwConnStatus_DoWork;
             BwConnStatus.ProgressChanged += BwConnStatus_ProgressChanged;
-            BwConnStatus.RunWorkerCompleted += backgroundWorker1_RunWorkerCompleted;
+            BwConnStatus.RunWorkerCompleted += BwConnStatus_RunWorkerCompleted;
             BwHomeConnStatus.WorkerReportsProgress = true;
             BwHomeConnStatus.DoWork += BwHomeConnStatus_DoWork;
             BwHomeConnStatus.ProgressChanged += BwHomeConnStatus_ProgressChanged;
@@ -188,7 +188,7 @@ namespace WPF_SignageUtility
         /// <summary>
         /// The previews need the canvases' laid-out size, which they have once the grid is loaded.
         /// </summary>
-        private void cvLayout_Loaded(object sender, RoutedEventArgs e)
+        private void gdLayout_Loaded(object sender, RoutedEventArgs e)
         {
             DrawLayout1();
             DrawLayout4();

@@ -313,8 +313,8 @@ namespace WPF_SignageUtility
 
                        if (ltFilePath.Contains(TaskID))
                        {
-                           string strFilePath2 = ltFilePath[TaskID].ToString() + TaskID;
-                           sResult = HttpAPI.UploadFiles(_fileURL, strFilePath2 + @"\files.zip");
+                           string strMediaPath = ltFilePath[TaskID].ToString() + TaskID;
+                           sResult = HttpAPI.UploadFiles(_fileURL, strMediaPath + @"\files.zip");
                        }
                        else
                        {
@@ -340,7 +340,7 @@ namespace WPF_SignageUtility
                     if (!string.IsNullOrEmpty(strRec))
                     {
                         xmlRec.LoadXml(strRec);
-                        string strSchedule = ClearChannelSchedules(strIP, xmlRec);
+                        string strResetOrder = ClearChannelSchedules(strIP, xmlRec);
 
                         string strReplaceLayout = string.Empty;
                         DataTable dt_layout = GetTaskInfo(TaskID);
@@ -348,7 +348,7 @@ namespace WPF_SignageUtility
                         {
                             strReplaceLayout = dt_layout.Rows[0]["Layout"].ToString();
                             strReplaceLayout = strReplaceLayout.Replace("-", "+");
-                            xmlRec = NewLayoutXML(xmlRec, strSchedule, strReplaceLayout);
+                            xmlRec = NewLayoutXML(xmlRec, strResetOrder, strReplaceLayout);
                             _layoutURL = string.Format("http://{0}/cgi-bin/liveSync?setLocal", strIP);
                             dt = DateTime.Now;
                             sResult = HttpAPI.UploadXML(_layoutURL, xmlRec);
@@ -566,7 +566,7 @@ namespace WPF_SignageUtility
             Hashtable chOrderLayout = GetBCDChannelInfo(xmlRec);
             string[] StringSeparators = { "," };
             string[] OrderChannelInfo = chOrderLayout["Order"].ToString().Split(StringSeparators, StringSplitOptions.RemoveEmptyEntries);
-            string strSchedule = string.Empty;
+            string strResetOrder = string.Empty;
 
             for (int i = 1; i < OrderChannelInfo.Length + 1; i++)
             {
@@ -577,11 +577,11 @@ namespace WPF_SignageUtility
                 HttpAPI.UploadXML(_layoutURL, xmlSchedule);
 
                 if (i == OrderChannelInfo.Length + 1 - 1)
-                    strSchedule += i;
+                    strResetOrder += i;
                 else
-                    strSchedule += i + ",";
+                    strResetOrder += i + ",";
             }
-            return strSchedule;
+            return strResetOrder;
         }
 
         private DataTable GetFailHistory(string TaskID, ArrayList alBmIp)
@@ -603,7 +603,7 @@ namespace WPF_SignageUtility
         {
             string strIP = string.Empty;
             bool boolSucc = false;
-            ArrayList alFail = new ArrayList();
+            ArrayList alCompletedIP = new ArrayList();
 
             for (int k = 0; k < alBmIp.Count; k++)
             {
@@ -624,14 +624,14 @@ namespace WPF_SignageUtility
 
                 if (boolSucc)
                 {
-                    alFail.Add(strIP);
+                    alCompletedIP.Add(strIP);
                 }
             }
 
-            for (int i = 0; i < alFail.Count; i++)
+            for (int i = 0; i < alCompletedIP.Count; i++)
             {
-                if (alBmIp.Contains(alFail[i].ToString()))
-                    alBmIp.Remove(alFail[i].ToString());
+                if (alBmIp.Contains(alCompletedIP[i].ToString()))
+                    alBmIp.Remove(alCompletedIP[i].ToString());
             }
 
             return alBmIp;
@@ -665,20 +665,20 @@ namespace WPF_SignageUtility
 
         private void ExecuttionHistory(ListDictionary lt)
         {
-            string strMessage = string.Empty;
+            string strSql = string.Empty;
             
             ListDictionary ltPara = new ListDictionary();
             ltPara = lt;
             lt.Add("UUID", CurrentUUID);
 
-            strMessage += " insert into h_taskresult set ";
-            strMessage += " TaskID=@TaskID, IP=@IP, Status=@Status, ExecuteTime=(select ExecuteTime from r_task where TaskID=@TaskID and UUID=@UUID), ";
-            strMessage += " StartTime=@StartTime, EndTime=Now(), TimeStamp=timediff(EndTime, StartTime), Remark=@Remark, UUID=@UUID ";
-            strMessage += " on DUPLICATE key update ";
-            strMessage += " TaskID=@TaskID, IP=@IP, Status=@Status, ExecuteTime=(select ExecuteTime from r_task where TaskID=@TaskID and UUID=@UUID), ";
-            strMessage += " StartTime=@StartTime, EndTime=Now(), TimeStamp=timediff(EndTime, StartTime), Remark=@Remark, UUID=@UUID; ";
-            strMessage += " /*Without Msg*/";
-            DB.UpdateDB(strMessage, ltPara);
+            strSql += " insert into h_taskresult set ";
+            strSql += " TaskID=@TaskID, IP=@IP, Status=@Status, ExecuteTime=(select ExecuteTime from r_task where TaskID=@TaskID and UUID=@UUID), ";
+            strSql += " StartTime=@StartTime, EndTime=Now(), TimeStamp=timediff(EndTime, StartTime), Remark=@Remark, UUID=@UUID ";
+            strSql += " on DUPLICATE key update ";
+            strSql += " TaskID=@TaskID, IP=@IP, Status=@Status, ExecuteTime=(select ExecuteTime from r_task where TaskID=@TaskID and UUID=@UUID), ";
+            strSql += " StartTime=@StartTime, EndTime=Now(), TimeStamp=timediff(EndTime, StartTime), Remark=@Remark, UUID=@UUID; ";
+            strSql += " /*Without Msg*/";
+            DB.UpdateDB(strSql, ltPara);
         }
 
         private void btTaskDetail_Click(object sender, RoutedEventArgs e)

@@ -43,41 +43,41 @@ namespace WPF_SignageUtility
             // Get files under each task from task_channel table
             DataTable dtTaskChannel = DB.SelectDB(SQL, ltParameter);
 
-            String EmailMsg = String.Empty;
-            EmailMsg += "Signage info:" + "\r\n";
-            String firstChannel = String.Empty;
-            String htmlTempFile = String.Empty;
+            String strFileList = String.Empty;
+            strFileList += "Signage info:" + "\r\n";
+            String currentChannel = String.Empty;
+            String strFolder = String.Empty;
             for (int i = 0; i < dtTaskChannel.Rows.Count; i++)
             {
                 if (i == 0)
                 {
-                    firstChannel = dtTaskChannel.Rows[i]["Channel"].ToString();
-                    EmailMsg += "\tChannel " + firstChannel + ": " + "\r\n";
+                    currentChannel = dtTaskChannel.Rows[i]["Channel"].ToString();
+                    strFileList += "\tChannel " + currentChannel + ": " + "\r\n";
                     // Throws if the first FileName holds no backslash, since LastIndexOf gives -1.
                     // If no rows come back, the folder stays empty.
-                    htmlTempFile = dtTaskChannel.Rows[i]["FileName"].ToString().Substring(0, dtTaskChannel.Rows[i]["FileName"].ToString().LastIndexOf("\\"));
+                    strFolder = dtTaskChannel.Rows[i]["FileName"].ToString().Substring(0, dtTaskChannel.Rows[i]["FileName"].ToString().LastIndexOf("\\"));
                 }
 
                 // A new heading starts whenever the channel differs from the previous one, so
                 // "10" after "1" gets its own.
-                if (dtTaskChannel.Rows[i]["Channel"].ToString().Equals(firstChannel))
+                if (dtTaskChannel.Rows[i]["Channel"].ToString().Equals(currentChannel))
                 {
                     // Keeps only the part after the last backslash. Example: "C:\media\a.jpg"
                     // gives "a.jpg".
-                    EmailMsg += "\t\t" + dtTaskChannel.Rows[i]["FileName"].ToString().Substring(dtTaskChannel.Rows[i]["FileName"].ToString().LastIndexOf("\\") + 1, (dtTaskChannel.Rows[i]["FileName"].ToString().Length - (dtTaskChannel.Rows[i]["FileName"].ToString().LastIndexOf("\\") + 1))) + "\r\n";
+                    strFileList += "\t\t" + dtTaskChannel.Rows[i]["FileName"].ToString().Substring(dtTaskChannel.Rows[i]["FileName"].ToString().LastIndexOf("\\") + 1, (dtTaskChannel.Rows[i]["FileName"].ToString().Length - (dtTaskChannel.Rows[i]["FileName"].ToString().LastIndexOf("\\") + 1))) + "\r\n";
                 }
                 else
                 {
-                    firstChannel = dtTaskChannel.Rows[i]["Channel"].ToString();
-                    EmailMsg += "\tChannel " + firstChannel + ": " + "\r\n";
-                    EmailMsg += "\t\t" + dtTaskChannel.Rows[i]["FileName"].ToString().Substring(dtTaskChannel.Rows[i]["FileName"].ToString().LastIndexOf("\\") + 1, (dtTaskChannel.Rows[i]["FileName"].ToString().Length - (dtTaskChannel.Rows[i]["FileName"].ToString().LastIndexOf("\\") + 1))) + "\r\n";
+                    currentChannel = dtTaskChannel.Rows[i]["Channel"].ToString();
+                    strFileList += "\tChannel " + currentChannel + ": " + "\r\n";
+                    strFileList += "\t\t" + dtTaskChannel.Rows[i]["FileName"].ToString().Substring(dtTaskChannel.Rows[i]["FileName"].ToString().LastIndexOf("\\") + 1, (dtTaskChannel.Rows[i]["FileName"].ToString().Length - (dtTaskChannel.Rows[i]["FileName"].ToString().LastIndexOf("\\") + 1))) + "\r\n";
                 }
             }
 
             // Callers depend on this order: the folder first, then the message.
-            alResult.Add(htmlTempFile);
+            alResult.Add(strFolder);
 
-            alResult.Add(EmailMsg);
+            alResult.Add(strFileList);
             return alResult;
         }
 
@@ -252,13 +252,13 @@ namespace WPF_SignageUtility
                     fConvertFile = new FileInfo(convertFile);
 
                     //wait 0~4s for avoid multiple device at the same time.
-                    double dSleep = DateTime.Now.ToOADate();
+                    double dNow = DateTime.Now.ToOADate();
                     // Waits 0 to 4 whole seconds, taken from the hash of the current OLE date
                     // string, so that several workers starting together do not all test the same
                     // file at once.
-                    int sleepMS = Math.Abs(dSleep.ToString().GetHashCode());
-                    sleepMS = sleepMS % 5;
-                    System.Threading.Thread.Sleep(sleepMS * 1000);
+                    int sleepSeconds = Math.Abs(dNow.ToString().GetHashCode());
+                    sleepSeconds = sleepSeconds % 5;
+                    System.Threading.Thread.Sleep(sleepSeconds * 1000);
 
                     if (CommonFunction.IsFileLocked(fConvertFile))
                     {
@@ -370,53 +370,53 @@ namespace WPF_SignageUtility
             WorkingflowFolder = tbWorkingFlow.Text;
 
             // Keys are slot numbers as strings, matching the suffixes of the XAML control names.
-            foreach (String i in ltTaskCorrespond.Keys)
+            foreach (String strSlot in ltTaskCorrespond.Keys)
             {
 
                 //RadioButton
-                RadioButton rbScheduleNow = (RadioButton)this.FindName("rbScheduleNow_" + i.ToString());
+                RadioButton rbScheduleNow = (RadioButton)this.FindName("rbScheduleNow_" + strSlot);
 
-                DateTimePicker dtpTaskPlan = (DateTimePicker)this.FindName("dtpTaskPlan_" + i.ToString());
-                ProgressBar pgbTask = (ProgressBar)this.FindName("pgbTask_" + i.ToString());
-                TextBlock tbkTask = (TextBlock)this.FindName("tbkTask_" + i.ToString());
+                DateTimePicker dtpTaskPlan = (DateTimePicker)this.FindName("dtpTaskPlan_" + strSlot);
+                ProgressBar pgbTask = (ProgressBar)this.FindName("pgbTask_" + strSlot);
+                TextBlock tbkTask = (TextBlock)this.FindName("tbkTask_" + strSlot);
 
                 if (rbScheduleNow.IsChecked == true)
                 {
-                    switch (i.ToString())
+                    switch (strSlot)
                     {
                         case "1":
-                            if (bwTask_1.IsBusy != true && (alTaskDoWork.Contains(i.ToString()) == false && pgbTask.Value < 95))
+                            if (bwTask_1.IsBusy != true && (alTaskDoWork.Contains(strSlot) == false && pgbTask.Value < 95))
                             {
                                 bwTask_1.RunWorkerAsync();
-                                alTaskDoWork.Add(i.ToString());
+                                alTaskDoWork.Add(strSlot);
                             }
                             break;
                         case "2":
-                            if (bwTask_2.IsBusy != true && (alTaskDoWork.Contains(i.ToString()) == false && pgbTask.Value < 95))
+                            if (bwTask_2.IsBusy != true && (alTaskDoWork.Contains(strSlot) == false && pgbTask.Value < 95))
                             {
                                 bwTask_2.RunWorkerAsync();
-                                alTaskDoWork.Add(i.ToString());
+                                alTaskDoWork.Add(strSlot);
                             }
                             break;
                         case "3":
-                            if (bwTask_3.IsBusy != true && (alTaskDoWork.Contains(i.ToString()) == false && pgbTask.Value < 95))
+                            if (bwTask_3.IsBusy != true && (alTaskDoWork.Contains(strSlot) == false && pgbTask.Value < 95))
                             {
                                 bwTask_3.RunWorkerAsync();
-                                alTaskDoWork.Add(i.ToString());
+                                alTaskDoWork.Add(strSlot);
                             }
                             break;
                         case "4":
-                            if (bwTask_4.IsBusy != true && (alTaskDoWork.Contains(i.ToString()) == false && pgbTask.Value < 95))
+                            if (bwTask_4.IsBusy != true && (alTaskDoWork.Contains(strSlot) == false && pgbTask.Value < 95))
                             {
                                 bwTask_4.RunWorkerAsync();
-                                alTaskDoWork.Add(i.ToString());
+                                alTaskDoWork.Add(strSlot);
                             }
                             break;
                         case "5":
-                            if (bwTask_5.IsBusy != true && (alTaskDoWork.Contains(i.ToString()) == false && pgbTask.Value < 95))
+                            if (bwTask_5.IsBusy != true && (alTaskDoWork.Contains(strSlot) == false && pgbTask.Value < 95))
                             {
                                 bwTask_5.RunWorkerAsync();
-                                alTaskDoWork.Add(i.ToString());
+                                alTaskDoWork.Add(strSlot);
                             }
                             break;
                     }
@@ -429,41 +429,41 @@ namespace WPF_SignageUtility
                     {
                         if (DateTime.Compare(DateTime.Now, Convert.ToDateTime(dtpTaskPlan.Value.ToString())) > 0)
                         {
-                            switch (i.ToString())
+                            switch (strSlot)
                             {
                                 case "1":
-                                    if (!bwTask_1.IsBusy && (!alTaskDoWork.Contains(i.ToString()) && pgbTask.Value < 95))
+                                    if (!bwTask_1.IsBusy && (!alTaskDoWork.Contains(strSlot) && pgbTask.Value < 95))
                                     {
                                         bwTask_1.RunWorkerAsync();
-                                        alTaskDoWork.Add(i.ToString());
+                                        alTaskDoWork.Add(strSlot);
                                     }
                                     break;
                                 case "2":
-                                    if (bwTask_2.IsBusy != true && (!alTaskDoWork.Contains(i.ToString()) && pgbTask.Value < 95))
+                                    if (bwTask_2.IsBusy != true && (!alTaskDoWork.Contains(strSlot) && pgbTask.Value < 95))
                                     {
                                         bwTask_2.RunWorkerAsync();
-                                        alTaskDoWork.Add(i.ToString());
+                                        alTaskDoWork.Add(strSlot);
                                     }
                                     break;
                                 case "3":
-                                    if (bwTask_3.IsBusy != true && (alTaskDoWork.Contains(i.ToString()) == false && pgbTask.Value < 95))
+                                    if (bwTask_3.IsBusy != true && (alTaskDoWork.Contains(strSlot) == false && pgbTask.Value < 95))
                                     {
                                         bwTask_3.RunWorkerAsync();
-                                        alTaskDoWork.Add(i.ToString());
+                                        alTaskDoWork.Add(strSlot);
                                     }
                                     break;
                                 case "4":
-                                    if (bwTask_4.IsBusy != true && (alTaskDoWork.Contains(i.ToString()) == false && pgbTask.Value < 95))
+                                    if (bwTask_4.IsBusy != true && (alTaskDoWork.Contains(strSlot) == false && pgbTask.Value < 95))
                                     {
                                         bwTask_4.RunWorkerAsync();
-                                        alTaskDoWork.Add(i.ToString());
+                                        alTaskDoWork.Add(strSlot);
                                     }
                                     break;
                                 case "5":
-                                    if (bwTask_5.IsBusy != true && (alTaskDoWork.Contains(i.ToString()) == false && pgbTask.Value < 95))
+                                    if (bwTask_5.IsBusy != true && (alTaskDoWork.Contains(strSlot) == false && pgbTask.Value < 95))
                                     {
                                         bwTask_5.RunWorkerAsync();
-                                        alTaskDoWork.Add(i.ToString());
+                                        alTaskDoWork.Add(strSlot);
                                     }
                                     break;
                             }
@@ -647,15 +647,15 @@ namespace WPF_SignageUtility
                 tbkTaskName.Text = dt.Rows[i - 1]["TaskName"].ToString();
                 tbkTaskName.Foreground = Brushes.Black;
 
-                TextBlock tpkTask = (TextBlock)this.FindName("tbkTask_" + i.ToString());
-                tpkTask.Text = string.Empty;
-                tpkTask.Text = dt.Rows[i - 1]["Status"].ToString();
+                TextBlock tbkTask = (TextBlock)this.FindName("tbkTask_" + i.ToString());
+                tbkTask.Text = string.Empty;
+                tbkTask.Text = dt.Rows[i - 1]["Status"].ToString();
 
-                if (tpkTask.Text.Equals("Completed")) //Completed
+                if (tbkTask.Text.Equals("Completed")) //Completed
                 {
                     pgbTask.Value = 100;
                 }
-                else if (tpkTask.Text.Equals("Failed")) //Failed
+                else if (tbkTask.Text.Equals("Failed")) //Failed
                 {
                     alTaskFail.Add(TaskID);
                     alTaskDoWork.Add(i.ToString());
@@ -664,7 +664,7 @@ namespace WPF_SignageUtility
                     restart.Visibility = Visibility.Visible;
                     tbkTaskName.Foreground = Brushes.Tomato;
                 }
-                else if (tpkTask.Text.Equals("This upload has been scheduled.")) //Scheduled
+                else if (tbkTask.Text.Equals("This upload has been scheduled.")) //Scheduled
                 {
                     pgbTask.Value = 0;
                 }

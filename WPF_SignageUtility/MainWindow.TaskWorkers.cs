@@ -196,16 +196,15 @@ namespace WPF_SignageUtility
 		}
 		
 		/// <summary>
-		/// The two size parameters are used as the Left and Top offsets in the parent canvas, not
-		/// as a size; every call passes 0,0, the top-left corner.
+		/// Places the number at the given Left and Top offsets in the parent canvas.
 		/// </summary>
-		private TextBlock DrawChannelNumber(string txt, double width, double height)
+		private TextBlock DrawChannelNumber(string txt, double left, double top)
 		{
 			TextBlock txtNumber = new TextBlock();
 			txtNumber.Text = txt;
 			txtNumber.Foreground = Brushes.White;
-			Canvas.SetLeft(txtNumber, width);
-			Canvas.SetTop(txtNumber, height);
+			Canvas.SetLeft(txtNumber, left);
+			Canvas.SetTop(txtNumber, top);
 
 			return txtNumber;
 		}
@@ -326,20 +325,20 @@ namespace WPF_SignageUtility
 		/// </summary>
 		private void bwTask_5_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
 		{
-			 string taskCount = "5";
-			 if (alUserDelete.Contains(taskCount))
+			 string strSlot = "5";
+			 if (alUserDelete.Contains(strSlot))
 			 {
 				 lock (lockerTaskDel) 
 			     {
 					 TaskExpanderHide();
-					 ResortEpd(taskCount);
+					 ResortEpd(strSlot);
 				 }
-				 alUserDelete.Remove(taskCount);
+				 alUserDelete.Remove(strSlot);
 			 }
 			imgDelLoading_5.Visibility = Visibility.Hidden;
 			// The panel is looked up by name, and the null check tolerates a missing "epdTask_"
 			// control.
-			Expander epd = ((Expander) (FindName("epdTask_" + taskCount)));
+			Expander epd = ((Expander) (FindName("epdTask_" + strSlot)));
 			if ((epd != null))
 			{
 				epd.IsEnabled = true;
@@ -348,19 +347,19 @@ namespace WPF_SignageUtility
 		
 		private void bwTask_4_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
 		{
-			 string taskCount = "4";
-			 if (alUserDelete.Contains(taskCount))
+			 string strSlot = "4";
+			 if (alUserDelete.Contains(strSlot))
 			 {
 				 lock (lockerTaskDel) 
 			     {
 					 TaskExpanderHide();
-					 ResortEpd(taskCount);
+					 ResortEpd(strSlot);
 				 }
-				 alUserDelete.Remove(taskCount);
+				 alUserDelete.Remove(strSlot);
 			 }
 			btAddTask.IsEnabled = true;
 			imgDelLoading_4.Visibility = Visibility.Hidden;
-			Expander epd = ((Expander) (FindName("epdTask_" + taskCount)));
+			Expander epd = ((Expander) (FindName("epdTask_" + strSlot)));
 			if ((epd != null))
 			{
 				epd.IsEnabled = true;
@@ -368,19 +367,19 @@ namespace WPF_SignageUtility
 		}
 		private void bwTask_3_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
 		{
-			string taskCount = "3";
-			 if (alUserDelete.Contains(taskCount))
+			string strSlot = "3";
+			 if (alUserDelete.Contains(strSlot))
 			 {
 				 lock (lockerTaskDel) 
 			     {
 					 TaskExpanderHide();
-					 ResortEpd(taskCount);
+					 ResortEpd(strSlot);
 				 }
-				 alUserDelete.Remove(taskCount);
+				 alUserDelete.Remove(strSlot);
 			 }
 			btAddTask.IsEnabled = true;
 			imgDelLoading_3.Visibility = Visibility.Hidden;
-			Expander epd = ((Expander) (FindName("epdTask_" + taskCount)));
+			Expander epd = ((Expander) (FindName("epdTask_" + strSlot)));
 			if ((epd != null))
 			{
 				epd.IsEnabled = true;
@@ -389,19 +388,19 @@ namespace WPF_SignageUtility
 		
 		private void bwTask_2_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
 		{
-			string taskCount = "2";
-			 if (alUserDelete.Contains(taskCount))
+			string strSlot = "2";
+			 if (alUserDelete.Contains(strSlot))
 			 {
 				 lock (lockerTaskDel) 
 			     {
 					 TaskExpanderHide();
-					 ResortEpd(taskCount);
+					 ResortEpd(strSlot);
 				 }
-				 alUserDelete.Remove(taskCount);
+				 alUserDelete.Remove(strSlot);
 			 }
 			btAddTask.IsEnabled = true;
 			imgDelLoading_2.Visibility = Visibility.Hidden;
-			Expander epd = ((Expander) (FindName("epdTask_" + taskCount)));
+			Expander epd = ((Expander) (FindName("epdTask_" + strSlot)));
 			if ((epd != null))
 			{
 				epd.IsEnabled = true;
@@ -416,8 +415,8 @@ namespace WPF_SignageUtility
 		/// </summary>
 		private void bwTask_1_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
 		{
-			string taskCount = "1";
-			if (alUserDelete.Contains(taskCount))
+			string strSlot = "1";
+			if (alUserDelete.Contains(strSlot))
 			{
 				// TaskExpanderHide collapses all five task panels, so ResortEpd is expected to
 				// show the remaining ones again. Both run under lockerTaskDel so another slot's
@@ -425,15 +424,15 @@ namespace WPF_SignageUtility
 				lock (lockerTaskDel)
 				{
 					TaskExpanderHide();
-					ResortEpd(taskCount);
+					ResortEpd(strSlot);
 				}
 
-				alUserDelete.Remove(taskCount);
+				alUserDelete.Remove(strSlot);
 			}
 
 			btAddTask.IsEnabled = true;
 			imgDelLoading_1.Visibility = Visibility.Hidden;
-			Expander epd = ((Expander) (FindName("epdTask_" + taskCount)));
+			Expander epd = ((Expander) (FindName("epdTask_" + strSlot)));
 			if ((epd != null))
 			{
 				epd.IsEnabled = true;
@@ -601,14 +600,14 @@ namespace WPF_SignageUtility
 						// Takes everything after the first underscore as the slot suffix, e.g.
 						// "pgbTask_3" gives "3". That suffix is used to find the matching
 						// tbkTaskName_ and btTaskRestart_ controls, so those names must share it.
-						string sAppend = sPgbName.Substring(sPgbName.IndexOf("_") + 1, sPgbName.Length - (sPgbName.IndexOf("_") + 1));
+						string strSlot = sPgbName.Substring(sPgbName.IndexOf("_") + 1, sPgbName.Length - (sPgbName.IndexOf("_") + 1));
 
-						TextBlock txtTaskName = ((TextBlock) (FindName("tbkTaskName_" + sAppend)));
+						TextBlock txtTaskName = ((TextBlock) (FindName("tbkTaskName_" + strSlot)));
 						txtTaskName.Foreground = Brushes.Black;
 
 
 						
-						Button btRestart = ((Button) (FindName("btTaskRestart_" + sAppend)));
+						Button btRestart = ((Button) (FindName("btTaskRestart_" + strSlot)));
 						btRestart.Visibility = Visibility.Collapsed;
 						
 					}
@@ -619,12 +618,12 @@ namespace WPF_SignageUtility
 					{
 						tbk.Text = "Failed";
 						string sPgbName = pgb.Name;
-						string sAppend = sPgbName.Substring(sPgbName.IndexOf("_") + 1, sPgbName.Length - (sPgbName.IndexOf("_") + 1));
+						string strSlot = sPgbName.Substring(sPgbName.IndexOf("_") + 1, sPgbName.Length - (sPgbName.IndexOf("_") + 1));
 
-						Button btRestart = ((Button) (FindName("btTaskRestart_" + sAppend)));
+						Button btRestart = ((Button) (FindName("btTaskRestart_" + strSlot)));
 						btRestart.Visibility = Visibility.Visible;
 						
-						TextBlock txtTaskName = ((TextBlock) (FindName("tbkTaskName_" + sAppend)));
+						TextBlock txtTaskName = ((TextBlock) (FindName("tbkTaskName_" + strSlot)));
 						txtTaskName.Foreground = Brushes.Tomato;
 						
 						
@@ -641,12 +640,12 @@ namespace WPF_SignageUtility
 					btAddTask.IsEnabled = true; 
 
 					string sPgbName = pgb.Name;
-					string sAppend = sPgbName.Substring(sPgbName.IndexOf("_") + 1, sPgbName.Length - (sPgbName.IndexOf("_") + 1));
+					string strSlot = sPgbName.Substring(sPgbName.IndexOf("_") + 1, sPgbName.Length - (sPgbName.IndexOf("_") + 1));
 
-					Button btRestart = ((Button) (FindName("btTaskRestart_" + sAppend)));
+					Button btRestart = ((Button) (FindName("btTaskRestart_" + strSlot)));
 					btRestart.Visibility = Visibility.Visible;
 					
-					TextBlock txtTaskName = ((TextBlock) (FindName("tbkTaskName_" + sAppend)));
+					TextBlock txtTaskName = ((TextBlock) (FindName("tbkTaskName_" + strSlot)));
 				    txtTaskName.Foreground = Brushes.Tomato;
 
 

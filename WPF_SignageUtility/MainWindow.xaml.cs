@@ -21,7 +21,7 @@ namespace WPF_SignageUtility
 {
     public partial class MainWindow : Window
     {
-        private List<Category> ab;
+        private List<Category> _categories;
         #region Variable Declaration
 
         public bool DeviceAddModify = false;
@@ -84,7 +84,7 @@ namespace WPF_SignageUtility
         private System.Data.DataTable dtUpdateFile_6 = new System.Data.DataTable();
         private System.Data.DataTable dtUpdateFile_7 = new System.Data.DataTable();
         private System.Data.DataTable dtUpdateFile_8 = new System.Data.DataTable();
-        private string tempSeq = string.Empty;
+        private string strOldOrder = string.Empty;
         private BackgroundWorker bwFileSwap = new BackgroundWorker();
         private Hashtable htFileSort = new Hashtable();
         /// <summary>
@@ -160,14 +160,14 @@ namespace WPF_SignageUtility
         {
             #region 儲存版本資訊
             string s_Version = "Version: " + this.wnMain.Title;
-            string initFLPath = CommonFunction.GetProgramPos("System.ini");
+            string systemIniPath = CommonFunction.GetProgramPos("System.ini");
 
             string strReads = string.Empty;
             string strReadsTemp = string.Empty;
 
             bool hasVersion = false;
 
-            using (System.IO.StreamReader readText = System.IO.File.OpenText(initFLPath))
+            using (System.IO.StreamReader readText = System.IO.File.OpenText(systemIniPath))
             {
                 // The whole file is rebuilt in memory and written back only after the reader is
                 // disposed. Writing inside the using block would clash with the read handle that
@@ -206,7 +206,7 @@ namespace WPF_SignageUtility
             }
             if (strReads.Length == 0)
                 strReads = s_Version + "\r\n";
-            System.IO.File.WriteAllText(initFLPath, strReads);
+            System.IO.File.WriteAllText(systemIniPath, strReads);
             #endregion
         }
 

@@ -123,7 +123,7 @@ namespace WPF_WatchDog
             if (nfiWD == null)
                 nfiWD = new System.Windows.Forms.NotifyIcon();
             nfiWD.Visible = false;
-            nfiWD.MouseDoubleClick += new System.Windows.Forms.MouseEventHandler(nfiTaskBar_DoubleClick);
+            nfiWD.MouseDoubleClick += new System.Windows.Forms.MouseEventHandler(nfiWD_DoubleClick);
             nfiWD.Text = "DSS Watch Dog";
             string exeDirectory = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location);
             string iconPath = Path.Combine(exeDirectory, "Image\\WD.ico");
@@ -133,7 +133,7 @@ namespace WPF_WatchDog
             nfiWD.Visible = true;
         }
 
-        private void nfiTaskBar_DoubleClick(object sender, System.Windows.Forms.MouseEventArgs e)
+        private void nfiWD_DoubleClick(object sender, System.Windows.Forms.MouseEventArgs e)
         {
             WindowState = WindowState.Normal;
             Show();

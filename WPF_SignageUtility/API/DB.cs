@@ -76,16 +76,16 @@ namespace WPF_SignageUtility.API
         {
             if (htCurrentMutiMsg.Count > 0) htCurrentMutiMsg = CommonFunction.DefaultMsg();
 
-            DataTable epDT = new DataTable();
+            DataTable dt = new DataTable();
 
             #region Muti Lang
             // Only the first row's AliasName is used. If there are no rows, the current messages
             // stay as they are.
-            epDT = CommonFunction.LoadDefaultSetting("MutiLang");
+            dt = CommonFunction.LoadDefaultSetting("MutiLang");
 
-            if (epDT.Rows.Count > 0)
+            if (dt.Rows.Count > 0)
             {
-                string MutiLang = epDT.Rows[0]["AliasName"].ToString();
+                string MutiLang = dt.Rows[0]["AliasName"].ToString();
 
                 BindCurrentLang(MutiLang);
             }
@@ -94,9 +94,9 @@ namespace WPF_SignageUtility.API
 
         public static void DBConnInfo()
         {
-            string documentPath = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location);
+            string appPath = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location);
 
-            string strFilePath = Path.Combine(documentPath, "System.ini");
+            string strFilePath = Path.Combine(appPath, "System.ini");
 
             Hashtable ht = CommonFunction.TxtToHashtable(strFilePath, "[MariaDBSetup]", "[EndMariaDBSetup]");
             
@@ -305,7 +305,7 @@ namespace WPF_SignageUtility.API
                         
                         if (ptrWnd == IntPtr.Zero)
                         {
-                            Retry = CommonFunction.AutoClosingMessageBox.AutoClosingMessageBox1(DBErrorMsg_Str, DBErrorTitle_Str, 10000);
+                            Retry = CommonFunction.AutoClosingMessageBox.Show(DBErrorMsg_Str, DBErrorTitle_Str, 10000);
                         }
 
                         if (Retry)
@@ -400,7 +400,7 @@ namespace WPF_SignageUtility.API
                     bool Retry = true;
                     while (Retry)
                     {
-                        Retry = CommonFunction.AutoClosingMessageBox.AutoClosingMessageBox1(DBErrorMsg_Str, DBErrorTitle_Str, 10000);
+                        Retry = CommonFunction.AutoClosingMessageBox.Show(DBErrorMsg_Str, DBErrorTitle_Str, 10000);
 
                         if (Retry)
                         {
