@@ -375,7 +375,6 @@ namespace ValnoNex
 
             // Read text file
             var values = File.ReadAllText(FilePath);
-            FileStream fs = null;
             if (File.Exists(fullPath))
             {
                 // Delete the existing file
@@ -383,7 +382,7 @@ namespace ValnoNex
             }
 
             // Create a new file
-            using (fs = File.Create(fullPath))
+            using (FileStream fs = File.Create(fullPath))
             {
                 // Write the values from the text file to the new file
                 var contentToAddInBytes = new UTF8Encoding(true).GetBytes(values);
@@ -557,7 +556,6 @@ namespace ValnoNex
 
             var fullPath = GetProgramPos(sMultiLang + ".ini");
             var fileinfo = new FileInfo(fullPath);
-            FileStream fs = null;
 
             if (!fileinfo.Exists)
             {
@@ -569,7 +567,7 @@ namespace ValnoNex
             try
             {
                 // Create a blank ini file
-                using (fs = File.Create(fullPath))
+                using (FileStream fs = File.Create(fullPath))
                 {
                     var initialContent = string.Empty;
                     initialContent = initialContent ?? "";

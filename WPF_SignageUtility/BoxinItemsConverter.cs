@@ -25,7 +25,7 @@ namespace WPF_SignageUtility
                 // CreateInstance by full name uses the public parameterless constructor, so the
                 // wrapper type needs one.
                 IItemsWrapper wrapper = (IItemsWrapper)wrapperType.Assembly.CreateInstance(wrapperType.FullName);
-                wrapper.Items = (IEnumerable)value;
+                wrapper.Items = items;
                 // The whole list becomes one element, so five items give a one-entry list.
                 return new List<IItemsWrapper>() { wrapper };
             }

@@ -10,13 +10,12 @@ namespace WPF_SignageUtility
             CategoryName = categoryName;
             SubCategories = new List<SubCategory>();
 
-            Hashtable hash = new Hashtable();
             // Keys must be strings and values Hashtables; a non-Hashtable value turns into null
             // and then throws inside SubCategory. Order follows Hashtable enumeration, not
             // insertion.
             foreach (string key in ht.Keys)
             {
-                hash = ht[key] as Hashtable;
+                Hashtable hash = ht[key] as Hashtable;
                 SubCategories.Add(new SubCategory(key, hash));
             }
         }
@@ -31,13 +30,12 @@ namespace WPF_SignageUtility
         {
             SubCategoryName = subCategoryName;
             Details = new List<Detail>();
-            ArrayList ar = new ArrayList();
 
             // Each value must be an ArrayList with at least two non-null elements, or indexing or
             // ToString throws.
             foreach (string key in ht.Keys)
             {
-                ar = ht[key] as ArrayList;
+                ArrayList ar = ht[key] as ArrayList;
                 Details.Add(new Detail(ar[0].ToString(), ar[1].ToString(), ar[1].ToString()));
             }
         }

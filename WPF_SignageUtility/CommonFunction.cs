@@ -139,11 +139,8 @@ namespace WPF_SignageUtility
         /// <returns></returns>
         public static Hashtable BindMutiMsg(string FilePath)
         {
-            Hashtable returnHT = new Hashtable();
-            Hashtable defautMsg = TxtToHashtable(FilePath, "[Display]", "[End Display]");
-            returnHT = new Hashtable();
-            returnHT = (Hashtable)defautMsg.Clone();
-            return returnHT;
+            Hashtable displayMsg = TxtToHashtable(FilePath, "[Display]", "[End Display]");
+            return (Hashtable)displayMsg.Clone();
         }
 
         #region DB(loadUUID)
@@ -231,7 +228,6 @@ namespace WPF_SignageUtility
         /// 
         public static bool SaveDBUUID(string UUID)
         {
-            bool returnbool = false;
             string SQLCmd = string.Empty;
             SQLCmd += " insert into c_uuid set ";
             SQLCmd += " uuid=@uuid ";
@@ -241,8 +237,7 @@ namespace WPF_SignageUtility
             ListDictionary LD = new ListDictionary();
             LD.Add("uuid", UUID);
 
-            returnbool = DB.UpdateDB(SQLCmd, LD);
-            return returnbool;
+            return DB.UpdateDB(SQLCmd, LD);
         }
         #endregion
 
@@ -252,7 +247,6 @@ namespace WPF_SignageUtility
         public static DataTable LoadDefaultSetting(string defaultType)
         {
             string UUID = CommonFunction.loadUUID();
-            DataTable returnDataTable = new DataTable();
 
             string SqlCmd = string.Empty;
             SqlCmd += " select * ";
@@ -263,9 +257,7 @@ namespace WPF_SignageUtility
                                                                    {"DefaultType",defaultType},
                                                                    {"UUID",UUID}
                                                                };
-            returnDataTable = DB.SelectDB(SqlCmd, listDictionary);
-
-            return returnDataTable;
+            return DB.SelectDB(SqlCmd, listDictionary);
         }
 
         #region 壓縮
@@ -281,7 +273,7 @@ namespace WPF_SignageUtility
         {
             string[] str = ZipPath.Split('\\');
             
-            string ZipName = str[str.Length - 1].ToString();
+            string ZipName = str[str.Length - 1];
             FileInfo fileinfo = new FileInfo(ZipPath + "\\files.zip");
             if (fileinfo.Exists)
             {
@@ -357,7 +349,7 @@ namespace WPF_SignageUtility
             }
             catch (Exception err)
             {
-                return "Zip Operation Error: " + err.Message.ToString();
+                return "Zip Operation Error: " + err.Message;
             }
 
         }
@@ -482,7 +474,6 @@ namespace WPF_SignageUtility
         {
             System.Data.DataTable returnDataTable = new System.Data.DataTable();
             System.Data.OleDb.OleDbConnection connect = new OleDbConnection();
-            System.Data.OleDb.OleDbDataAdapter oledbadap = new OleDbDataAdapter();
             try
             {
 
@@ -494,7 +485,7 @@ namespace WPF_SignageUtility
                 {
                     connect = new OleDbConnection("Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + filePath + ";Extended Properties='Excel 8.0;HDR=YES;IMEX=1;Readonly=0'");
                 }               
-                oledbadap = new OleDbDataAdapter(sql, connect);
+                System.Data.OleDb.OleDbDataAdapter oledbadap = new OleDbDataAdapter(sql, connect);
                 oledbadap.Fill(returnDataTable);
                 returnDataTable.TableName = "tmp";//为表格取名
             }
@@ -515,13 +506,12 @@ namespace WPF_SignageUtility
         {
             string nowpath = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location);
             string SourceFile = Path.Combine(nowpath, "DeviceSample_TextFile.txt");
-            FileStream fs = null;
             if (File.Exists(SourceFile))
             {
                 File.Delete(SourceFile);
             }
 
-            using (fs = File.Create(SourceFile))
+            using (FileStream fs = File.Create(SourceFile))
             {
                 string sWrite = string.Empty;
                 sWrite += "#Device#\r\n";
@@ -540,13 +530,12 @@ namespace WPF_SignageUtility
         {
             string nowpath = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location);
             string SourceFile = Path.Combine(nowpath, "SubgroupSample_TextFile.txt");
-            FileStream fs = null;
             if (File.Exists(SourceFile))
             {
                 File.Delete(SourceFile);
             }
 
-            using (fs = File.Create(SourceFile))
+            using (FileStream fs = File.Create(SourceFile))
             {
                 string sWrite = string.Empty;
                 sWrite += "#Subgroup#\r\n";
@@ -565,13 +554,12 @@ namespace WPF_SignageUtility
         {
             string nowpath = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location);
             string SourceFile = Path.Combine(nowpath, "GroupSample_TextFile.txt");
-            FileStream fs = null;
             if (File.Exists(SourceFile))
             {
                 File.Delete(SourceFile);
             }
 
-            using (fs = File.Create(SourceFile))
+            using (FileStream fs = File.Create(SourceFile))
             {
                 string sWrite = string.Empty;
                 sWrite += "#Group#\r\n";
@@ -593,13 +581,12 @@ namespace WPF_SignageUtility
         {
             string nowpath = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location);
             string SourceFile = Path.Combine(nowpath, file);
-            FileStream fs = null;
             if (File.Exists(SourceFile))
             {
                 File.Delete(SourceFile);
             }
 
-            using (fs = File.Create(SourceFile))
+            using (FileStream fs = File.Create(SourceFile))
             {
                 byte[] data = new UTF8Encoding(true).GetBytes(content);
                 fs.Write(data, 0, data.Length);
@@ -619,7 +606,6 @@ namespace WPF_SignageUtility
             string textline = string.Empty;
             string HeadString = string.Empty;
             string DataString = string.Empty;
-            int i = 0;
             try
             {
                 using (System.IO.StreamReader objReader = new System.IO.StreamReader(FilePath))
@@ -632,7 +618,6 @@ namespace WPF_SignageUtility
                             int iEnd = textline.IndexOf(";") < textline.IndexOf("=") ? textline.Length : textline.IndexOf(";");
                             DataString = textline.Substring(textline.IndexOf("=") + 1, iEnd - (textline.IndexOf("=") + 1)).Trim();
                             RT.Add(HeadString, DataString);
-                            i++;
                         }
                     }
                 }
@@ -662,7 +647,6 @@ namespace WPF_SignageUtility
         {
             Hashtable RT = new Hashtable();
             bool bWork = false;
-            string[] stringSeparators = null;
             using (StreamReader objReader = new StreamReader(FilePath, System.Text.Encoding.UTF8))
             {
               
@@ -700,14 +684,11 @@ namespace WPF_SignageUtility
         {
             ArrayList RT = new ArrayList();
             bool bWork = false;
-            string[] stringSeparators = null;
             try
             {
                 using (System.IO.StreamReader objReader = System.IO.File.OpenText(FilePath))
                 {
                     string textline = string.Empty;
-                    string HeadString = string.Empty;
-                    string DataString = string.Empty;
                     while ((textline = objReader.ReadLine()) != null)
                     {
                         if (textline.Contains("#") == false)//忽略說明
@@ -925,7 +906,6 @@ namespace WPF_SignageUtility
                         {
                             if (tempstr.Contains(value))
                             {
-                                tempstr = "";
                                 isOk = true;//已成功刪除
                                 continue;
                             }
@@ -1059,7 +1039,6 @@ namespace WPF_SignageUtility
         #region "OpenFile"
         public static void OpenSaveFile(string FilePath, string text)
         {
-            FileStream fs = null;
             if (File.Exists(FilePath))
             {
                 File.Delete(FilePath);
@@ -1070,7 +1049,7 @@ namespace WPF_SignageUtility
                 Directory.CreateDirectory(FilePath.Substring(0,FilePath.LastIndexOf("\\")));
             }
 
-            using (fs = File.Create(FilePath))
+            using (FileStream fs = File.Create(FilePath))
             {
                 byte[] data = new UTF8Encoding(true).GetBytes(text);
                 fs.Write(data, 0, data.Length);
@@ -1087,8 +1066,7 @@ namespace WPF_SignageUtility
         public static string GetProgramPos(string FileName)
         {
             string nowpath = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location);
-            string FilePath = System.IO.Path.Combine(nowpath, FileName);
-            return FilePath;
+            return System.IO.Path.Combine(nowpath, FileName);
         }
 
         /// <summary>
@@ -1116,12 +1094,11 @@ namespace WPF_SignageUtility
         /// <returns></returns>
         public static string GetOpenFileDialog(string DefaultExt, string Filter)
         {
-            string rInfo = string.Empty;
             Microsoft.Win32.OpenFileDialog dlg = new Microsoft.Win32.OpenFileDialog();
             dlg.FileName = "";
             dlg.DefaultExt = DefaultExt;
             dlg.Filter = Filter;
-            Nullable<bool> GetReslt = dlg.ShowDialog();
+            dlg.ShowDialog();
             return dlg.FileName;
         }
 
@@ -1132,7 +1109,7 @@ namespace WPF_SignageUtility
         public static string GetOpenFolderDialog()
         {
             System.Windows.Forms.FolderBrowserDialog dlg = new System.Windows.Forms.FolderBrowserDialog();
-            System.Windows.Forms.DialogResult result = dlg.ShowDialog();
+            dlg.ShowDialog();
             return dlg.SelectedPath;
         }
 
@@ -1162,25 +1139,21 @@ namespace WPF_SignageUtility
             {
                 _caption = caption;
                 _timeoutTimer = new Timer(OnTimerElapsed, null, timeout, Timeout.Infinite);
-                bool returnbool=true;
                 bAutoClosed = false;
                 if (System.Windows.Forms.MessageBox.Show(text, caption, System.Windows.Forms.MessageBoxButtons.YesNo).Equals(System.Windows.Forms.DialogResult.Yes))
                 {
-                    returnbool = true;
-                    return returnbool;
+                    return true;
 
                 }
                 else
                 {
                     if (bAutoClosed)
                     {
-                        returnbool = true;  //true:Auto run, false:Click no
-                        return returnbool;
+                        return true;  //true:Auto run, false:Click no
                     }
                     else
                     {
-                        returnbool = false;
-                        return returnbool;
+                        return false;
                     }                
                 }
             }

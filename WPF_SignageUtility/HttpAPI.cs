@@ -29,8 +29,7 @@ namespace WPF_SignageUtility
             sSQL += "select account, password from c_device where ip=@ip; ";
             ListDictionary LD = new ListDictionary();
             LD.Add("ip", sIP);
-            DataTable dt = new DataTable();
-            dt = DB.SelectDB(sSQL, LD);
+            DataTable dt = DB.SelectDB(sSQL, LD);
 
             string sAccount = string.Empty;
             string sPassword = string.Empty;
@@ -40,9 +39,7 @@ namespace WPF_SignageUtility
                 sPassword = dt.Rows[0]["password"].ToString();
             }
 
-            string strReturn = string.Empty;
-            strReturn = sAccount + ":" + sPassword;
-            return strReturn;
+            return sAccount + ":" + sPassword;
         }
 
         /// <summary>
@@ -117,13 +114,12 @@ namespace WPF_SignageUtility
             wc.Timeout = -1;
             wc.AllowWriteStreamBuffering = false; // 加快發送速度
 
-            string sPath = UploadPath;
             byte[] bt;
             string strReturn = string.Empty;
 
             try
             {
-                bt = wc.UploadFile(uriString, sPath);
+                bt = wc.UploadFile(uriString, UploadPath);
                 strReturn = System.Text.Encoding.ASCII.GetString(bt);
             }
             catch (Exception ex)
@@ -187,12 +183,11 @@ namespace WPF_SignageUtility
 
             wc.Headers[HttpRequestHeader.Authorization] = "Basic " + sAccoutPW;
 
-            string sPath = sDownloadPath;
             string strReturn = string.Empty;
 
             try
             {
-                wc.DownloadFile(new Uri(sURL), sPath);
+                wc.DownloadFile(new Uri(sURL), sDownloadPath);
                 strReturn = "OK";
             }
             catch (Exception ex)
@@ -291,8 +286,7 @@ namespace WPF_SignageUtility
         private static Hashtable htCurrentMutiMsg = new Hashtable();
         private static void BindCurrentLang(string MutiLang)
         {
-            string fileName;
-            fileName = MutiLang + ".ini";
+            string fileName = MutiLang + ".ini";
 
             string path = @"MutiLang\" + fileName;
             path = CommonFunction.GetProgramPos(path);
@@ -355,8 +349,7 @@ namespace WPF_SignageUtility
             if (htCurrentMutiMsg.Count == 0)
                 htCurrentMutiMsg = CommonFunction.DefaultMsg();
 
-            DataTable dt = new DataTable();
-            dt = CommonFunction.LoadDefaultSetting("MutiLang");
+            DataTable dt = CommonFunction.LoadDefaultSetting("MutiLang");
             string MutiLang;
             if (dt.Rows.Count > 0)
             {
@@ -513,8 +506,7 @@ namespace WPF_SignageUtility
             if (htCurrentMutiMsg.Count == 0)
                 htCurrentMutiMsg = CommonFunction.DefaultMsg();
 
-            DataTable dt = new DataTable();
-            dt = CommonFunction.LoadDefaultSetting("MutiLang");
+            DataTable dt = CommonFunction.LoadDefaultSetting("MutiLang");
             string MutiLang;
             if (dt.Rows.Count > 0)
             {

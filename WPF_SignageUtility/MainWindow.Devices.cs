@@ -37,7 +37,7 @@ namespace WPF_SignageUtility
             SolidColorBrush myBrush = (SolidColorBrush)myCanvas.Background;
             TextBlock tb = new TextBlock();
             
-            if(myBrush.Color == (Color)Colors.LightCyan)
+            if(myBrush.Color == Colors.LightCyan)
             {
                 myCanvas.Background = new SolidColorBrush(Colors.Gold);
                 // The tag name is the tooltip with its spaces removed, for example "Channel 1"
@@ -176,8 +176,7 @@ namespace WPF_SignageUtility
             Hashtable ht = new Hashtable();
 
             XmlNode root = xml.SelectSingleNode("/Views");
-            XmlElement rootEl = (XmlElement)root;
-            XmlNodeList nodes = rootEl.ChildNodes;
+            XmlNodeList nodes = root.ChildNodes;
             // Every grandchild of /Views becomes a key. Hashtable.Add throws if two of them share
             // an element name.
             foreach (XmlNode xn in nodes)
@@ -195,8 +194,7 @@ namespace WPF_SignageUtility
         private XmlDocument GetNewLayoutXML(XmlDocument xml, string ResetOrder)
         {
             XmlNode root = xml.SelectSingleNode("/Views");
-            XmlElement rootEl = (XmlElement)root;
-            XmlNodeList nodes = rootEl.ChildNodes;
+            XmlNodeList nodes = root.ChildNodes;
             // The passed document is edited in place and the same instance is returned.
             foreach (XmlNode xn in nodes)
             {
@@ -453,7 +451,7 @@ namespace WPF_SignageUtility
         /// <summary>DevelopMode Moite Use at Device List : RowColumn Event</summary>
         private void Dgdevice_RowDoubleClick(object sender, MouseButtonEventArgs e)
         {
-            int iSelIndex = int.Parse(dgDevice.Items.IndexOf(dgDevice.SelectedItem).ToString());
+            int iSelIndex = dgDevice.Items.IndexOf(dgDevice.SelectedItem);
             // With no selection the first row is used. An empty grid still throws on the indexer.
             if (iSelIndex == -1)
             {
@@ -469,7 +467,7 @@ namespace WPF_SignageUtility
         /// <summary>DevelopMode Moite Use at Device List : RowColumn Event</summary>
         private void Dgdevice_RowClick(object sender, MouseButtonEventArgs e)
         {
-            int iSelIndex = int.Parse(dgDevice.Items.IndexOf(dgDevice.SelectedItem).ToString());
+            int iSelIndex = dgDevice.Items.IndexOf(dgDevice.SelectedItem);
             if (iSelIndex == -1)
             {
                 iSelIndex = 0;
@@ -668,7 +666,7 @@ namespace WPF_SignageUtility
             bool IsConnect = HttpAPI.ConnectStatus(IP);
             if (IsConnect)
             {
-                HttpAPI.DownloadFile(snapshotURL, LocalPath + "\\" + IP.Replace(".", "-") + ".png");
+                HttpAPI.DownloadFile(snapshotURL, pngPath);
 
                 // Success is judged by the file existing afterwards, so a file left by an earlier
                 // download would also be opened.
@@ -719,24 +717,18 @@ namespace WPF_SignageUtility
 
         private bool DefaultIPFormat()
         {
-            bool isValid = true;
-
-            return isValid;
+            return true;
         }
 
         private void UpdateDeviceDefault(bool bNotice)
         {
             if (DefaultIPFormat())
             {
-                string wellStr = string.Empty;
-
                 // The IP text is stored as typed, since DefaultIPFormat accepts every value.
-                wellStr = TbDefIP.Text;
-
                 ListDictionary dbpar = new ListDictionary
                     { 
                         { "AliasName", TbDefAn.Text }, 
-                        { "IP", wellStr }, 
+                        { "IP", TbDefIP.Text }, 
                         { "Port", TbDefPort.Text } ,
                         { "Account",TbDefAccount.Text },
                         { "Password", TbDefPw.Text},
@@ -816,13 +808,11 @@ namespace WPF_SignageUtility
         /// <returns>Device Table</returns>
         private DataTable LoadDevice()
         {
-            DataTable dt = new DataTable();
             string sqlCMD = string.Empty;
             sqlCMD += " select AliasName, IP, Description ";
             sqlCMD += " from c_device ";
             ListDictionary DBPar = new ListDictionary();
-            dt = DB.SelectDB(sqlCMD, DBPar);
-            return dt;
+            return DB.SelectDB(sqlCMD, DBPar);
         }
 
         /// <summary> BwConnStatus information combine Devle list </summary>  
@@ -905,8 +895,7 @@ namespace WPF_SignageUtility
         /// <summary>TabGroup Tab Event </summary>  
         private void TabGroup_Clicked(object sender, MouseButtonEventArgs e)
         {
-            DataTable dtResult = new DataTable();
-            dtResult = CommonFunction.LoadDefaultSetting("Group");
+            DataTable dtResult = CommonFunction.LoadDefaultSetting("Group");
             if (dtResult.Rows.Count > 0)
             {
                 TbDefGroupName.Text = dtResult.Rows[0]["GroupName"].ToString();
@@ -924,7 +913,7 @@ namespace WPF_SignageUtility
         /// <summary>Row Double Click </summary> 
         private void DgGroup_RowDoubleClick(object sender, MouseButtonEventArgs e)
         {
-            int iSelIndex = int.Parse(dgGroup.Items.IndexOf(dgGroup.SelectedItem).ToString());
+            int iSelIndex = dgGroup.Items.IndexOf(dgGroup.SelectedItem);
             // With no selection the first group row is used.
             if (iSelIndex == -1)
             {
@@ -940,7 +929,7 @@ namespace WPF_SignageUtility
         /// <summary>Row Click </summary> 
         private void DgGroup_RowClick(object sender, MouseButtonEventArgs e)
         {
-            int iSelIndex = int.Parse(dgGroup.Items.IndexOf(dgGroup.SelectedItem).ToString());
+            int iSelIndex = dgGroup.Items.IndexOf(dgGroup.SelectedItem);
             if (iSelIndex == -1)
             {
                 iSelIndex = 0;

@@ -263,13 +263,11 @@ namespace WPF_SignageUtility
 
         private DataTable LoadGroup()
         {
-            DataTable dtLoad = new DataTable();
             string strSQL = string.Empty;
             strSQL += " select Groupid, Groupname, Description ";
             strSQL += " from c_group ";
             ListDictionary DBPar = new ListDictionary();
-            dtLoad = API.DB.SelectDB(strSQL, DBPar);
-            return dtLoad;
+            return API.DB.SelectDB(strSQL, DBPar);
         }
 
         /// <summary>
@@ -278,7 +276,6 @@ namespace WPF_SignageUtility
         /// </summary>
         private DataTable GetLinkDevGroup(string GroupID)
         {
-            DataTable dtLoad = new DataTable();
             string strSQL = string.Empty;
             strSQL += " select d.aliasname  ";
             strSQL += " from c_device d ";
@@ -287,8 +284,7 @@ namespace WPF_SignageUtility
             strSQL += " order by d.aliasname ";
             ListDictionary DBPar = new ListDictionary();
             DBPar.Add("groupid", GroupID);
-            dtLoad = API.DB.SelectDB(strSQL, DBPar);
-            return dtLoad;
+            return API.DB.SelectDB(strSQL, DBPar);
         }
         void BwDeviceList_ProgressChanged(object sender, ProgressChangedEventArgs e)
         {
@@ -374,8 +370,7 @@ namespace WPF_SignageUtility
         /// </summary>
         private void TabBm_Clicked(object sender, MouseButtonEventArgs e)
         {
-            DataTable dtLoad = new DataTable();
-            dtLoad = CommonFunction.LoadDefaultSetting("Bookmark");
+            DataTable dtLoad = CommonFunction.LoadDefaultSetting("Bookmark");
             // The default bookmark name is shown only when a saved default exists.
             if (dtLoad.Rows.Count > 0)
                 TbDefBmName.Text = dtLoad.Rows[0]["BookmarkName"].ToString();
@@ -590,7 +585,7 @@ namespace WPF_SignageUtility
         /// </summary>
         private void DgBm_RowDoubleClick(object sender, MouseButtonEventArgs e)
         {
-            int _iRow = int.Parse(dgBm.Items.IndexOf(dgBm.SelectedItem).ToString());
+            int _iRow = dgBm.Items.IndexOf(dgBm.SelectedItem);
             if (_iRow == -1)
             {
                 _iRow = 0;
@@ -606,7 +601,7 @@ namespace WPF_SignageUtility
         /// </summary>
         private void DgBm_RowClick(object sender, MouseButtonEventArgs e)
         {
-            int _iRow = int.Parse(dgBm.Items.IndexOf(dgBm.SelectedItem).ToString());
+            int _iRow = dgBm.Items.IndexOf(dgBm.SelectedItem);
             if (_iRow == -1)
             {
                 _iRow = 0;
@@ -655,13 +650,11 @@ namespace WPF_SignageUtility
 
         private DataTable LoadBm()
         {
-            DataTable dtLoad = new DataTable();
             string strSQL = string.Empty;
             strSQL += " select Bookmarkid, Bookmarkname, Description ";
             strSQL += " from c_bookmark ";
             ListDictionary DBPar = new ListDictionary();
-            dtLoad = API.DB.SelectDB(strSQL, DBPar);
-            return dtLoad;
+            return API.DB.SelectDB(strSQL, DBPar);
         }
         void BwGroupList_ProgressChanged(object sender, ProgressChangedEventArgs e)
         {
@@ -702,7 +695,6 @@ namespace WPF_SignageUtility
         }
         private DataTable GetLinkGroupBm(string BmID)
         {
-            DataTable dtLoad = new DataTable();
             string strSQL = string.Empty;
             strSQL += " select c.groupname, c.groupid  ";
             strSQL += " from c_group c ";
@@ -714,8 +706,7 @@ namespace WPF_SignageUtility
 
             ListDictionary DBPar = new ListDictionary();
             DBPar.Add("bookmarkid", BmID);
-            dtLoad = API.DB.SelectDB(strSQL, DBPar);
-            return dtLoad;
+            return API.DB.SelectDB(strSQL, DBPar);
         }
         #endregion
 
@@ -743,16 +734,12 @@ namespace WPF_SignageUtility
             Hashtable htGroups = new Hashtable();
             Hashtable htDevices = new Hashtable();
 
-            DataTable dtGroup = new DataTable();
-
             ArrayList alDevice = new ArrayList();
 
-            DataTable dtDevDetailInfo = new DataTable();
             Categories = new List<Category>();
 
-            DataTable dtRawData = new DataTable();
-            dtRawData = dtGetHomeRawData();
-            string strCurBM = string.Empty, strCurGroup = string.Empty, strCurDev = string.Empty;
+            DataTable dtRawData = dtGetHomeRawData();
+            string strCurBM = string.Empty, strCurGroup = string.Empty;
             // The loop depends on the query sorting by bookmark, then subgroup, then alias. A
             // change of name in either column closes the bookmark or subgroup being built. If the
             // rows were unsorted, one name could show up as several nodes, and a repeated subgroup
@@ -897,13 +884,11 @@ namespace WPF_SignageUtility
 
         private DataTable LoadHome()
         {
-            DataTable dtLoad = new DataTable();
             string strSQL = string.Empty;
             strSQL += " select Groupname, groupid ";
             strSQL += " from c_group order by groupname";
             ListDictionary DBPar = new ListDictionary();
-            dtLoad = API.DB.SelectDB(strSQL, DBPar);
-            return dtLoad;
+            return API.DB.SelectDB(strSQL, DBPar);
         }
 
         /// <summary>
@@ -920,26 +905,22 @@ namespace WPF_SignageUtility
 
         private DataTable dtHomeBM()
         {
-            DataTable dtLoad = new DataTable();
             string strSQL = string.Empty;
             strSQL += " select bookmarkname, bookmarkid ";
             strSQL += " from c_bookmark order by bookmarkname";
             ListDictionary DBPar = new ListDictionary();
-            dtLoad = API.DB.SelectDB(strSQL, DBPar);
-            return dtLoad;
+            return API.DB.SelectDB(strSQL, DBPar);
         }
 
         private DataTable GetDeviceInfo(string GroupId)
         {
-            DataTable dtLoad = new DataTable();
             string strSQL = string.Empty;
             strSQL += " select l.deviceid, c.AliasName, c.IP  ";
             strSQL += " from l_dev_group l left join c_device c on l.DeviceID =c.DeviceID ";
             strSQL += " where l.groupid=@groupid ";
             ListDictionary DBPar = new ListDictionary();
             DBPar.Add("groupid", GroupId);
-            dtLoad = API.DB.SelectDB(strSQL, DBPar);
-            return dtLoad;
+            return API.DB.SelectDB(strSQL, DBPar);
         }
 
         /// <summary>

@@ -36,7 +36,6 @@ namespace WPF_SignageUtility
                 SSL = false;
 
             ArrayList reciver = new ArrayList();
-            string re = string.Empty;
 
             // Every field and at least one recipient are required. The password is trimmed only
             // for this check and is sent untrimmed.
@@ -135,7 +134,7 @@ namespace WPF_SignageUtility
                     s_title = "Digital Signage Station - The Task uploaded successfully";
 
                 // The task ID is passed as the first argument, where SendTestMail passes "Test".
-                bool Status = HttpAPI.SendMail(TaskID, MailServer, int.Parse(Port), SSL, Account, Password, s_title, MailRespone(TaskID), Account, "Digital Signage Station", reciver);
+                HttpAPI.SendMail(TaskID, MailServer, int.Parse(Port), SSL, Account, Password, s_title, MailRespone(TaskID), Account, "Digital Signage Station", reciver);
             }
 
         }
@@ -301,7 +300,6 @@ namespace WPF_SignageUtility
          */
         private DataTable dtGetTaskCH(string sTaskID, string CurrentUUID)
         {
-            DataTable dtTaskCH = new DataTable();
             ListDictionary list = new ListDictionary();
             string sql = string.Empty;
 
@@ -311,9 +309,7 @@ namespace WPF_SignageUtility
             list.Add("taskid", sTaskID);
             list.Add("uuid", CurrentUUID);
 
-            dtTaskCH = DB.SelectDB(sql, list);
-
-            return dtTaskCH;
+            return DB.SelectDB(sql, list);
         }
 
 
@@ -325,8 +321,7 @@ namespace WPF_SignageUtility
 
             // The report is one row per device alias, with eight step columns. Each step column is
             // "V" or "X".
-            DataTable dt = new DataTable();
-            dt = CreateDTFormat();//固定表格資訊
+            DataTable dt = CreateDTFormat();//固定表格資訊
 
             ArrayList alReportedAlias = new ArrayList();
 
@@ -663,7 +658,6 @@ namespace WPF_SignageUtility
          */
         private DataTable dtExeECDLink(string TaskID, string CurrentUUID)
         {
-            DataTable dt = new DataTable();
             string sql = string.Empty;
             ListDictionary list = new ListDictionary();
 
@@ -676,9 +670,7 @@ namespace WPF_SignageUtility
             list.Add("TaskID", TaskID);
             list.Add("UUID", CurrentUUID);
 
-            dt = DB.SelectDB(sql, list);
-
-            return dt;
+            return DB.SelectDB(sql, list);
         }
 
         /*
@@ -686,7 +678,6 @@ namespace WPF_SignageUtility
          */
         private DataTable dtECDHisIP(string TaskID, string CurrentUUID, string sIP, string TaskStartTime, string TaskEndTime)
         {
-            DataTable dt = new DataTable();
             string sql = string.Empty;
 
             ListDictionary list = new ListDictionary();
@@ -713,9 +704,7 @@ namespace WPF_SignageUtility
             list.Add("StartTime", TaskStartTime);
             list.Add("EndTime", TaskEndTime);
 
-            dt = DB.SelectDB(sql, list);
-
-            return dt;
+            return DB.SelectDB(sql, list);
         }
 
         /*
@@ -723,8 +712,6 @@ namespace WPF_SignageUtility
          */
         private string DateDiff(DateTime DateTime1, DateTime DateTime2)
         {
-            string dateDiff = null;
-
             TimeSpan ts1 = new TimeSpan(DateTime1.Ticks);
             TimeSpan ts2 = new TimeSpan(DateTime2.Ticks);
 
@@ -733,10 +720,8 @@ namespace WPF_SignageUtility
 
             // Days are dropped and only hours, minutes and seconds are shown. For example, 26 h 30
             // m prints as "02:30:00".
-            dateDiff = ts.Hours.ToString("00") + ":" + ts.Minutes.ToString("00")
+            return ts.Hours.ToString("00") + ":" + ts.Minutes.ToString("00")
                 + ":" + ts.Seconds.ToString("00");
-
-            return dateDiff;
         }
 
         /*
@@ -782,9 +767,7 @@ namespace WPF_SignageUtility
          */
         private string TestMailBody()
         {
-            string EmailBody = string.Empty;
-
-            EmailBody = @"<html>
+            return @"<html>
                                 <head>
                                     <meta content='text/html; charset=UTF-8' http-equiv='content-type'>
                                     <title></title>
@@ -802,8 +785,6 @@ namespace WPF_SignageUtility
                                     </p>
                                 </body>
                            </html>";
-
-            return EmailBody;
         }
 
         private void TextInt_TextChanged(object sender, System.Windows.Controls.TextChangedEventArgs e)

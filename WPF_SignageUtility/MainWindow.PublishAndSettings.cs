@@ -115,7 +115,6 @@ namespace WPF_SignageUtility
         /// </summary>
         private bool bCheckUploadFile()
         {
-            string strSql = string.Empty;
             string Layout = GetLayout();
             int nCount = SettingChannelCount(Layout);
             DataTable dtTag = new DataTable();
@@ -268,7 +267,6 @@ namespace WPF_SignageUtility
             string strSql = string.Empty;
             ListDictionary lsParam = new ListDictionary();
             string Layout = GetLayout();
-            int nCount = SettingChannelCount(Layout);
             string Time = string.Empty;
 
             // Plan is decided by the end user
@@ -380,9 +378,7 @@ namespace WPF_SignageUtility
             ListDictionary param = new ListDictionary();
             param.Add("Active", 1);
             param.Add("UUID", CurrentUUID);
-            DataTable dt = new DataTable();
-            dt = WPF_SignageUtility.API.DB.SelectDB(strSql, param);
-            return dt;
+            return WPF_SignageUtility.API.DB.SelectDB(strSql, param);
         }
 
         /// <summary>
@@ -527,8 +523,7 @@ namespace WPF_SignageUtility
         /// </summary>
         private void GifLoading()
         {
-            string PicPath = string.Empty;
-            PicPath = CommonFunction.GetProgramPos(@"Image\Loading.gif");
+            string PicPath = CommonFunction.GetProgramPos(@"Image\Loading.gif");
             BitmapImage image = new BitmapImage();
             image.BeginInit();
             image.UriSource = new Uri(PicPath);
@@ -541,8 +536,7 @@ namespace WPF_SignageUtility
 
         private void vTaskGifLoading()
         {
-            string PicPath = string.Empty;
-            PicPath = CommonFunction.GetProgramPos(@"Image\Loading.gif");
+            string PicPath = CommonFunction.GetProgramPos(@"Image\Loading.gif");
             BitmapImage image = new BitmapImage();
             image.BeginInit();
             image.UriSource = new Uri(PicPath);
@@ -692,7 +686,7 @@ namespace WPF_SignageUtility
         /// <param name="ChangeFunction"></param>
         private void ReloadDB(string ChangeFunction)
         {
-            DataTable objT = new DataTable();
+            DataTable objT;
             if (ChangeFunction == "DB")
             {
                 WPF_SignageUtility.API.DB.DBConnInfo();
@@ -703,7 +697,6 @@ namespace WPF_SignageUtility
                 LoadBmInfo();
             }
             //DefaultSetting
-            objT = new DataTable();
             objT = CommonFunction.LoadDefaultSetting("Device");
             if (objT.Rows.Count > 0)
             {
@@ -714,14 +707,12 @@ namespace WPF_SignageUtility
                 TbDefPw.Text = objT.Rows[0]["Password"].ToString();
             }
 
-            objT = new DataTable();
             objT = CommonFunction.LoadDefaultSetting("Group");
             if (objT.Rows.Count > 0)
             {
                 TbDefGroupName.Text = objT.Rows[0]["GroupName"].ToString();
             }
 
-            objT = new DataTable();
             objT = CommonFunction.LoadDefaultSetting("Bookmark");
             if (objT.Rows.Count > 0)
             {

@@ -141,8 +141,7 @@ namespace WPF_SignageUtility
                     //check last one fail
                     if (alTaskFail.Contains(TaskID))
                     {
-                        DataTable dtFalHistory = new DataTable();
-                        dtFalHistory = GetFailHistory(TaskID, alBmIp);
+                        DataTable dtFalHistory = GetFailHistory(TaskID, alBmIp);
                         alBmIp = alFailIP(dtFalHistory, alBmIp);
                         alTaskFail.Remove(TaskID);
                     }
@@ -334,7 +333,7 @@ namespace WPF_SignageUtility
 
                 
                     //uploading layout
-                    string _layoutURL = string.Format("http://{0}/cgi-bin/liveSync?getLocal", strIP); ;
+                    string _layoutURL = string.Format("http://{0}/cgi-bin/liveSync?getLocal", strIP);
                     string strRec = HttpAPI.GetURL(_layoutURL);
                     XmlDocument xmlRec = new XmlDocument();
                     if (!string.IsNullOrEmpty(strRec))
@@ -576,7 +575,7 @@ namespace WPF_SignageUtility
                 xmlSchedule.AppendChild(elSchedule);
                 HttpAPI.UploadXML(_layoutURL, xmlSchedule);
 
-                if (i == OrderChannelInfo.Length + 1 - 1)
+                if (i == OrderChannelInfo.Length)
                     strResetOrder += i;
                 else
                     strResetOrder += i + ",";
@@ -586,7 +585,6 @@ namespace WPF_SignageUtility
 
         private DataTable GetFailHistory(string TaskID, ArrayList alBmIp)
         {
-            DataTable dt = new DataTable();
             string Sql = string.Empty;
             ListDictionary ltPara = new ListDictionary();
 
@@ -594,9 +592,7 @@ namespace WPF_SignageUtility
             ltPara.Add("TaskID", TaskID);
             ltPara.Add("UUID", CurrentUUID);
 
-            dt = DB.SelectDB(Sql, ltPara);
-
-            return dt;
+            return DB.SelectDB(Sql, ltPara);
         }
 
         private ArrayList alFailIP(DataTable dt , ArrayList alBmIp)
@@ -658,17 +654,13 @@ namespace WPF_SignageUtility
             ListDictionary ltPara = new ListDictionary();
             ltPara.Add("TaskID", TaskID);
             ltPara.Add("UUID", CurrentUUID);
-            DataTable dt = new DataTable();
-            dt = DB.SelectDB(Sql, ltPara);
-            return dt;
+            return DB.SelectDB(Sql, ltPara);
         }
 
         private void ExecuttionHistory(ListDictionary lt)
         {
             string strSql = string.Empty;
             
-            ListDictionary ltPara = new ListDictionary();
-            ltPara = lt;
             lt.Add("UUID", CurrentUUID);
 
             strSql += " insert into h_taskresult set ";
@@ -678,7 +670,7 @@ namespace WPF_SignageUtility
             strSql += " TaskID=@TaskID, IP=@IP, Status=@Status, ExecuteTime=(select ExecuteTime from r_task where TaskID=@TaskID and UUID=@UUID), ";
             strSql += " StartTime=@StartTime, EndTime=Now(), TimeStamp=timediff(EndTime, StartTime), Remark=@Remark, UUID=@UUID; ";
             strSql += " /*Without Msg*/";
-            DB.UpdateDB(strSql, ltPara);
+            DB.UpdateDB(strSql, lt);
         }
 
         private void btTaskDetail_Click(object sender, RoutedEventArgs e)
@@ -728,8 +720,7 @@ namespace WPF_SignageUtility
             }
             strMsg += "##########";
                                     
-            string _debugName = "Execution History.txt";
-            CommonFunction.OpenTxt(_debugName, strMsg);
+            CommonFunction.OpenTxt("Execution History.txt", strMsg);
         }
 
         private string ExecutionHeader(string TaskID)

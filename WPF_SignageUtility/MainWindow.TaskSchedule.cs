@@ -87,8 +87,7 @@ namespace WPF_SignageUtility
         /// </summary>
         public static DataTable ReorderExecution(DataTable dt)
         {
-            DataTable dtCloned = new DataTable();
-            dtCloned = dt.Clone();
+            DataTable dtCloned = dt.Clone();
             int cRow;
             int lastRow;
 
@@ -186,8 +185,7 @@ namespace WPF_SignageUtility
         private System.Xml.XmlDocument NewLayoutXML(System.Xml.XmlDocument xml, String ResetOrder, String NewLayout)
         {
             System.Xml.XmlNode viewsNode = xml.SelectSingleNode("/Views");
-            System.Xml.XmlElement xe = (System.Xml.XmlElement)viewsNode;
-            System.Xml.XmlNodeList nl = xe.ChildNodes;
+            System.Xml.XmlNodeList nl = viewsNode.ChildNodes;
 
             foreach (System.Xml.XmlNode node in nl)
             {
@@ -378,7 +376,6 @@ namespace WPF_SignageUtility
 
                 DateTimePicker dtpTaskPlan = (DateTimePicker)this.FindName("dtpTaskPlan_" + strSlot);
                 ProgressBar pgbTask = (ProgressBar)this.FindName("pgbTask_" + strSlot);
-                TextBlock tbkTask = (TextBlock)this.FindName("tbkTask_" + strSlot);
 
                 if (rbScheduleNow.IsChecked == true)
                 {
@@ -539,7 +536,6 @@ namespace WPF_SignageUtility
 
         private DataTable dtBmDevMap(String TaskID)
         {
-            DataTable dt = new DataTable();
             String SQL = String.Empty;
             ListDictionary ltParameter = new ListDictionary();
 
@@ -554,9 +550,7 @@ namespace WPF_SignageUtility
 
             ltParameter.Add("TaskID", TaskID);
 
-            dt = DB.SelectDB(SQL, ltParameter);
-
-            return dt;
+            return DB.SelectDB(SQL, ltParameter);
         }
 
         /// <summary>
@@ -566,7 +560,6 @@ namespace WPF_SignageUtility
         /// </summary>
         private void vUpdateLinkTask(String TaskID, DataTable dtBmDev, ArrayList alBmIP, String dtmStart)
         {
-            DataTable dt = new DataTable();
             String SQL = String.Empty;
             ListDictionary ltParameter = new ListDictionary();
 
@@ -606,10 +599,7 @@ namespace WPF_SignageUtility
             ltParameter.Add("taskid", TaskID);
             ltParameter.Add("uuid", CurrentUUID);
 
-            DataTable dt = new DataTable();
-            dt = DB.SelectDB(SQL, ltParameter);
-
-            return dt;
+            return DB.SelectDB(SQL, ltParameter);
         }
 
         /// <summary>
@@ -628,7 +618,7 @@ namespace WPF_SignageUtility
             if (!String.IsNullOrWhiteSpace(TaskFileOut))
             {
                 if (htCurrentMutiMsg.Contains("M04")) TaskFileOut = TaskFileOut + "\r\n" + htCurrentMutiMsg["M04"].ToString(); else TaskFileOut += "\r\nThis file does not exist.";
-                String FileName = "Task File Out.txt"; ;
+                String FileName = "Task File Out.txt";
                 CommonFunction.OpenTxt(FileName, TaskFileOut);
                 tiSm.Focus();
             }
@@ -648,7 +638,6 @@ namespace WPF_SignageUtility
                 tbkTaskName.Foreground = Brushes.Black;
 
                 TextBlock tbkTask = (TextBlock)this.FindName("tbkTask_" + i.ToString());
-                tbkTask.Text = string.Empty;
                 tbkTask.Text = dt.Rows[i - 1]["Status"].ToString();
 
                 if (tbkTask.Text.Equals("Completed")) //Completed

@@ -75,10 +75,10 @@ namespace WPF_SignageUtility
 			cv_channel.Children.Add(square);
 			
 			
-			cv_channel.SetValue(Grid.RowProperty, (int) (0));
-			cv_channel.SetValue(Grid.ColumnProperty, (int) (0));
-			cv_channel.SetValue(Grid.RowSpanProperty, (int) (2));
-			cv_channel.SetValue(Grid.ColumnSpanProperty, (int) (2));
+			cv_channel.SetValue(Grid.RowProperty, 0);
+			cv_channel.SetValue(Grid.ColumnProperty, 0);
+			cv_channel.SetValue(Grid.RowSpanProperty, 2);
+			cv_channel.SetValue(Grid.ColumnSpanProperty, 2);
 			wrapGrid.Children.Add(cv_channel);
 			// The layout can be redrawn, so a name from an earlier draw is unregistered first.
 			// Calling RegisterName with a name that is already registered throws, and this keeps
@@ -99,8 +99,8 @@ namespace WPF_SignageUtility
 			cv_channel.Children.Add(txtChannel);
 			cv_channel.Children.Add(square);
 			
-			cv_channel.SetValue(Grid.RowProperty, (int) (0));
-			cv_channel.SetValue(Grid.ColumnProperty, (int) (2));
+			cv_channel.SetValue(Grid.RowProperty, 0);
+			cv_channel.SetValue(Grid.ColumnProperty, 2);
 			wrapGrid.Children.Add(cv_channel);
 			if (this.FindName(cv_channel.Name) == null)
 				this.RegisterName(cv_channel.Name, cv_channel);
@@ -118,8 +118,8 @@ namespace WPF_SignageUtility
 			cv_channel.Children.Add(txtChannel);
 			cv_channel.Children.Add(square);
 			
-			cv_channel.SetValue(Grid.RowProperty, (int) (1));
-			cv_channel.SetValue(Grid.ColumnProperty, (int) (2));
+			cv_channel.SetValue(Grid.RowProperty, 1);
+			cv_channel.SetValue(Grid.ColumnProperty, 2);
 			wrapGrid.Children.Add(cv_channel);
 			if (this.FindName(cv_channel.Name) == null)
 				this.RegisterName(cv_channel.Name, cv_channel);
@@ -138,10 +138,10 @@ namespace WPF_SignageUtility
 			cv_channel.Children.Add(square);
 			
 			
-			cv_channel.SetValue(Grid.RowProperty, (int) (2));
-			cv_channel.SetValue(Grid.ColumnProperty, (int) (0));
-			cv_channel.SetValue(Grid.RowSpanProperty, (int) (2));
-			cv_channel.SetValue(Grid.ColumnSpanProperty, (int) (2));
+			cv_channel.SetValue(Grid.RowProperty, 2);
+			cv_channel.SetValue(Grid.ColumnProperty, 0);
+			cv_channel.SetValue(Grid.RowSpanProperty, 2);
+			cv_channel.SetValue(Grid.ColumnSpanProperty, 2);
 			wrapGrid.Children.Add(cv_channel);
 			if (this.FindName(cv_channel.Name) == null)
 				this.RegisterName(cv_channel.Name, cv_channel);
@@ -159,8 +159,8 @@ namespace WPF_SignageUtility
 			cv_channel.Children.Add(txtChannel);
 			cv_channel.Children.Add(square);
 			
-			cv_channel.SetValue(Grid.RowProperty, (int) (2));
-			cv_channel.SetValue(Grid.ColumnProperty, (int) (2));
+			cv_channel.SetValue(Grid.RowProperty, 2);
+			cv_channel.SetValue(Grid.ColumnProperty, 2);
 			wrapGrid.Children.Add(cv_channel);
 			if (this.FindName(cv_channel.Name) == null)
 				this.RegisterName(cv_channel.Name, cv_channel);
@@ -178,8 +178,8 @@ namespace WPF_SignageUtility
 			cv_channel.Children.Add(txtChannel);
 			cv_channel.Children.Add(square);
 			
-			cv_channel.SetValue(Grid.RowProperty, (int) (3));
-			cv_channel.SetValue(Grid.ColumnProperty, (int) (2));
+			cv_channel.SetValue(Grid.RowProperty, 3);
+			cv_channel.SetValue(Grid.ColumnProperty, 2);
 			wrapGrid.Children.Add(cv_channel);
 			if (this.FindName(cv_channel.Name) == null)
 				this.RegisterName(cv_channel.Name, cv_channel);

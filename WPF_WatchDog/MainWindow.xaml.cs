@@ -194,8 +194,7 @@ namespace WPF_WatchDog
         private string GetProgramPos(string FileName)
         {
             string exeDirectory = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location);
-            string fullPath = Path.Combine(exeDirectory, FileName);
-            return fullPath;
+            return Path.Combine(exeDirectory, FileName);
         }
 
         private Hashtable BindMutiMsg(string FilePath)
@@ -349,7 +348,7 @@ namespace WPF_WatchDog
             // The DirectoryInfo is built from the exe file path, so Parent is the exe folder and
             // Parent.Parent is the folder above it. For example, C:\App\bin\WatchDog.exe reads
             // C:\App\System.ini.
-            string iniPath = Path.Combine(exeInfo.Parent.Parent.FullName.ToString(), "System.ini");
+            string iniPath = Path.Combine(exeInfo.Parent.Parent.FullName, "System.ini");
             Hashtable dbSettings = TxtToHashtable(iniPath, "[MariaDBSetup]", "[EndMariaDBSetup]");
             MariaDbInfo = string.Empty;
             foreach (string key in dbSettings.Keys)
@@ -466,7 +465,7 @@ namespace WPF_WatchDog
         private string loadUUID()
         {
             DirectoryInfo exeInfo = new DirectoryInfo(Assembly.GetEntryAssembly().Location);
-            string iniPath = Path.Combine(exeInfo.Parent.Parent.FullName.ToString(), "System.ini");
+            string iniPath = Path.Combine(exeInfo.Parent.Parent.FullName, "System.ini");
             string uuid = string.Empty;
             ArrayList lines = TxtToArraylist(iniPath, "[UUID]", "[EndUUID]");
             if (lines.Count > 0)

@@ -76,12 +76,10 @@ namespace WPF_SignageUtility.API
         {
             if (htCurrentMutiMsg.Count > 0) htCurrentMutiMsg = CommonFunction.DefaultMsg();
 
-            DataTable dt = new DataTable();
-
             #region Muti Lang
             // Only the first row's AliasName is used. If there are no rows, the current messages
             // stay as they are.
-            dt = CommonFunction.LoadDefaultSetting("MutiLang");
+            DataTable dt = CommonFunction.LoadDefaultSetting("MutiLang");
 
             if (dt.Rows.Count > 0)
             {
