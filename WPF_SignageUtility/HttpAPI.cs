@@ -111,7 +111,7 @@ namespace WPF_SignageUtility
                 sAccoutPW = Convert.ToBase64String(new ASCIIEncoding().GetBytes("admin:123456"));
 
             wc.Headers[HttpRequestHeader.Authorization] = "Basic " + sAccoutPW;
-            wc.Timeout = -1;
+            wc.Timeout = System.Threading.Timeout.Infinite;
             wc.AllowWriteStreamBuffering = false; // 加快發送速度
 
             byte[] bt;
@@ -487,7 +487,7 @@ namespace WPF_SignageUtility
         }
 
         /// <summary>
-        /// 透過EMAIL API發送信件 ins310
+        /// 透過EMAIL API發送信件
         /// </summary>
         /// <param name="TaskID">Task ID of the mail, or "Test"; the mail is sent before SendMail returns</param>
         /// <param name="Host">SMTP伺服器的主機名</param>

@@ -528,8 +528,7 @@ namespace WPF_SignageUtility
             gd.Name = "gdChannel17";
             gd.Width = width;
             gd.Height = height;
-            // Both axes are cut into 4 equal parts. The ctwidth and ctheight values below repeat
-            // the 4 directly, so changing these divisors alone does not resize the channel areas.
+            // Both axes are cut into 4 equal parts.
             int divHeight = 4;
             int divWidth = 4;
 
@@ -568,8 +567,8 @@ namespace WPF_SignageUtility
             double ctgap = 0;
             // Cell size is a quarter of the host. For example, an 800x600 host gives 200x150
             // cells, so channel 1 is 600x450 and the other seven are 200x150 each.
-            double ctwidth = width / 4 - ((4) * ctgap);
-            double ctheight = height / 4 - ((4) * ctgap);
+            double ctwidth = width / divWidth - ((4) * ctgap);
+            double ctheight = height / divHeight - ((4) * ctgap);
 
             Rectangle rt = new Rectangle();
             // The rectangles get names here, but only the canvases are registered below, so
