@@ -77,13 +77,13 @@ namespace WPF_SignageUtility
             // This name is the key a channel area is looked up by later. It has the form
             // cvChannel1_<n>, with the layout number after "cvChannel" and the channel number
             // after the underscore.
-            canvas.Name = "cvChannel1_" + 1.ToString();
+            canvas.Name = "cvChannel1_1";
             
             canvas.Width = ctwidth;
             canvas.Height = ctheight;
             // The "0" is a fixed prefix, so channel 1 shows as "Channel 01". The shown numbers
             // only go up to 8, which keeps every tooltip to two digits.
-            canvas.ToolTip = "Channel 0" + 1.ToString();
+            canvas.ToolTip = "Channel 01";
 
             canvas.Background = new SolidColorBrush(Colors.DimGray);
 
@@ -159,11 +159,11 @@ namespace WPF_SignageUtility
             rt.Stroke = new SolidColorBrush(Colors.Orange);
 
             Canvas canvas = new Canvas();
-            canvas.Name = "cvChannel4_" + 1.ToString();
+            canvas.Name = "cvChannel4_1";
             
             canvas.Width = ctwidth;
             canvas.Height = ctheight;
-            canvas.ToolTip = "Channel 0" + 1.ToString();
+            canvas.ToolTip = "Channel 01";
 
             canvas.Background = new SolidColorBrush(Colors.DimGray);
 
@@ -193,11 +193,11 @@ namespace WPF_SignageUtility
             rt.Stroke = new SolidColorBrush(Colors.Orange);
 
             canvas = new Canvas();
-            canvas.Name = "cvChannel4_" + 2.ToString();
+            canvas.Name = "cvChannel4_2";
             
             canvas.Width = ctwidth;
             canvas.Height = ctheight;
-            canvas.ToolTip = "Channel 0" + 2.ToString();
+            canvas.ToolTip = "Channel 02";
 
             canvas.Background = new SolidColorBrush(Colors.DimGray);
 
@@ -224,11 +224,11 @@ namespace WPF_SignageUtility
             rt.Stroke = new SolidColorBrush(Colors.Orange);
 
             canvas = new Canvas();
-            canvas.Name = "cvChannel4_" + 3.ToString();
+            canvas.Name = "cvChannel4_3";
             
             canvas.Width = ctwidth;
             canvas.Height = ctheight;
-            canvas.ToolTip = "Channel 0" + 3.ToString();
+            canvas.ToolTip = "Channel 03";
 
             canvas.Background = new SolidColorBrush(Colors.DimGray);
 
@@ -255,11 +255,11 @@ namespace WPF_SignageUtility
             rt.Stroke = new SolidColorBrush(Colors.Orange);
 
             canvas = new Canvas();
-            canvas.Name = "cvChannel4_" + 4.ToString();
+            canvas.Name = "cvChannel4_4";
             
             canvas.Width = ctwidth;
             canvas.Height = ctheight;
-            canvas.ToolTip = "Channel 0" + 4.ToString();
+            canvas.ToolTip = "Channel 04";
 
             canvas.Background = new SolidColorBrush(Colors.DimGray);
 
@@ -332,11 +332,11 @@ namespace WPF_SignageUtility
             rt.Stroke = new SolidColorBrush(Colors.Orange);
 
             Canvas canvas = new Canvas();
-            canvas.Name = "cvChannel15_" + 1.ToString();
+            canvas.Name = "cvChannel15_1";
             
             canvas.Width = ctwidth * 2;
             canvas.Height = ctheight * 2;
-            canvas.ToolTip = "Channel 0" + 1.ToString();
+            canvas.ToolTip = "Channel 01";
 
             canvas.Background = new SolidColorBrush(Colors.DimGray);
             TextBlock tb = DrawChannelNumber("1", 0, 0);
@@ -366,11 +366,11 @@ namespace WPF_SignageUtility
             rt.Stroke = new SolidColorBrush(Colors.Orange);
 
             canvas = new Canvas();
-            canvas.Name = "cvChannel15_" + 2.ToString();
+            canvas.Name = "cvChannel15_2";
             
             canvas.Width = ctwidth;
             canvas.Height = ctheight;
-            canvas.ToolTip = "Channel 0" + 2.ToString();
+            canvas.ToolTip = "Channel 02";
 
             canvas.Background = new SolidColorBrush(Colors.DimGray);
             tb = DrawChannelNumber("2", 0, 0);
@@ -397,11 +397,11 @@ namespace WPF_SignageUtility
             rt.Stroke = new SolidColorBrush(Colors.Orange);
 
             canvas = new Canvas();
-            canvas.Name = "cvChannel15_" + 3.ToString();
+            canvas.Name = "cvChannel15_3";
             
             canvas.Width = ctwidth;
             canvas.Height = ctheight;
-            canvas.ToolTip = "Channel 0" + 3.ToString();
+            canvas.ToolTip = "Channel 03";
 
             canvas.Background = new SolidColorBrush(Colors.DimGray);
             tb = DrawChannelNumber("3", 0, 0);
@@ -427,11 +427,11 @@ namespace WPF_SignageUtility
             rt.Stroke = new SolidColorBrush(Colors.Orange);
 
             canvas = new Canvas();
-            canvas.Name = "cvChannel15_" + 4.ToString();
+            canvas.Name = "cvChannel15_4";
             
             canvas.Width = ctwidth;
             canvas.Height = ctheight;
-            canvas.ToolTip = "Channel 0" + 4.ToString();
+            canvas.ToolTip = "Channel 04";
 
             canvas.Background = new SolidColorBrush(Colors.DimGray);
             tb = DrawChannelNumber("4", 0, 0);
@@ -458,11 +458,11 @@ namespace WPF_SignageUtility
             rt.Stroke = new SolidColorBrush(Colors.Orange);
 
             canvas = new Canvas();
-            canvas.Name = "cvChannel15_" + 5.ToString();
+            canvas.Name = "cvChannel15_5";
             
             canvas.Width = ctwidth;
             canvas.Height = ctheight;
-            canvas.ToolTip = "Channel 0" + 5.ToString();
+            canvas.ToolTip = "Channel 05";
 
             canvas.Background = new SolidColorBrush(Colors.DimGray);
             tb = DrawChannelNumber("5", 0, 0);
@@ -488,11 +488,11 @@ namespace WPF_SignageUtility
             rt.Stroke = new SolidColorBrush(Colors.Orange);
 
             canvas = new Canvas();
-            canvas.Name = "cvChannel15_" + 6.ToString();
+            canvas.Name = "cvChannel15_6";
             
             canvas.Width = ctwidth;
             canvas.Height = ctheight;
-            canvas.ToolTip = "Channel 0" + 6.ToString();
+            canvas.ToolTip = "Channel 06";
 
             canvas.Background = new SolidColorBrush(Colors.DimGray);
             tb = DrawChannelNumber("6", 0, 0);
@@ -573,17 +573,17 @@ namespace WPF_SignageUtility
             Rectangle rt = new Rectangle();
             // The rectangles get names here, but only the canvases are registered below, so
             // FindName resolves the canvas names only.
-            rt.Name = "rtChannel17_" + 1.ToString();
+            rt.Name = "rtChannel17_1";
             rt.Width = ctwidth * 3;
             rt.Height = ctheight * 3;
             rt.Stroke = new SolidColorBrush(Colors.Orange);
 
             Canvas canvas = new Canvas();
-            canvas.Name = "cvChannel17_" + 1.ToString();
+            canvas.Name = "cvChannel17_1";
             
             canvas.Width = ctwidth * 3;
             canvas.Height = ctheight * 3;
-            canvas.ToolTip = "Channel 0" + 1.ToString();
+            canvas.ToolTip = "Channel 01";
 
             canvas.Background = new SolidColorBrush(Colors.DimGray);
             TextBlock tb = DrawChannelNumber("1", 0, 0);
@@ -608,17 +608,17 @@ namespace WPF_SignageUtility
             }
 
             rt = new Rectangle();
-            rt.Name = "rtChannel17_" + 2.ToString();
+            rt.Name = "rtChannel17_2";
             rt.Width = ctwidth;
             rt.Height = ctheight;
             rt.Stroke = new SolidColorBrush(Colors.Orange);
 
             canvas = new Canvas();
-            canvas.Name = "cvChannel17_" + 2.ToString();
+            canvas.Name = "cvChannel17_2";
             
             canvas.Width = ctwidth;
             canvas.Height = ctheight;
-            canvas.ToolTip = "Channel 0" + 2.ToString();
+            canvas.ToolTip = "Channel 02";
 
             canvas.Background = new SolidColorBrush(Colors.DimGray);
             tb = DrawChannelNumber("2", 0, 0);
@@ -640,17 +640,17 @@ namespace WPF_SignageUtility
             }
 
             rt = new Rectangle();
-            rt.Name = "rtChannel17_" + 3.ToString();
+            rt.Name = "rtChannel17_3";
             rt.Width = ctwidth;
             rt.Height = ctheight;
             rt.Stroke = new SolidColorBrush(Colors.Orange);
 
             canvas = new Canvas();
-            canvas.Name = "cvChannel17_" + 3.ToString();
+            canvas.Name = "cvChannel17_3";
             
             canvas.Width = ctwidth;
             canvas.Height = ctheight;
-            canvas.ToolTip = "Channel 0" + 3.ToString();
+            canvas.ToolTip = "Channel 03";
 
             canvas.Background = new SolidColorBrush(Colors.DimGray);
             tb = DrawChannelNumber("3", 0, 0);
@@ -671,17 +671,17 @@ namespace WPF_SignageUtility
             }
 
             rt = new Rectangle();
-            rt.Name = "rtChannel17_" + 4.ToString();
+            rt.Name = "rtChannel17_4";
             rt.Width = ctwidth;
             rt.Height = ctheight;
             rt.Stroke = new SolidColorBrush(Colors.Orange);
 
             canvas = new Canvas();
-            canvas.Name = "cvChannel17_" + 4.ToString();
+            canvas.Name = "cvChannel17_4";
             
             canvas.Width = ctwidth;
             canvas.Height = ctheight;
-            canvas.ToolTip = "Channel 0" + 4.ToString();
+            canvas.ToolTip = "Channel 04";
 
             canvas.Background = new SolidColorBrush(Colors.DimGray);
             tb = DrawChannelNumber("4", 0, 0);
@@ -702,17 +702,17 @@ namespace WPF_SignageUtility
             }
 
             rt = new Rectangle();
-            rt.Name = "rtChannel17_" + 5.ToString();
+            rt.Name = "rtChannel17_5";
             rt.Width = ctwidth;
             rt.Height = ctheight;
             rt.Stroke = new SolidColorBrush(Colors.Orange);
 
             canvas = new Canvas();
-            canvas.Name = "cvChannel17_" + 5.ToString();
+            canvas.Name = "cvChannel17_5";
             
             canvas.Width = ctwidth;
             canvas.Height = ctheight;
-            canvas.ToolTip = "Channel 0" + 5.ToString();
+            canvas.ToolTip = "Channel 05";
 
             canvas.Background = new SolidColorBrush(Colors.DimGray);
             tb = DrawChannelNumber("5", 0, 0);
@@ -735,17 +735,17 @@ namespace WPF_SignageUtility
             }
 
             rt = new Rectangle();
-            rt.Name = "rtChannel17_" + 6.ToString();
+            rt.Name = "rtChannel17_6";
             rt.Width = ctwidth;
             rt.Height = ctheight;
             rt.Stroke = new SolidColorBrush(Colors.Orange);
 
             canvas = new Canvas();
-            canvas.Name = "cvChannel17_" + 6.ToString();
+            canvas.Name = "cvChannel17_6";
             
             canvas.Width = ctwidth;
             canvas.Height = ctheight;
-            canvas.ToolTip = "Channel 0" + 6.ToString();
+            canvas.ToolTip = "Channel 06";
 
             canvas.Background = new SolidColorBrush(Colors.DimGray);
             tb = DrawChannelNumber("6", 0, 0);
@@ -766,17 +766,17 @@ namespace WPF_SignageUtility
             }
 
             rt = new Rectangle();
-            rt.Name = "rtChannel17_" + 7.ToString();
+            rt.Name = "rtChannel17_7";
             rt.Width = ctwidth;
             rt.Height = ctheight;
             rt.Stroke = new SolidColorBrush(Colors.Orange);
 
             canvas = new Canvas();
-            canvas.Name = "cvChannel17_" + 7.ToString();
+            canvas.Name = "cvChannel17_7";
             
             canvas.Width = ctwidth;
             canvas.Height = ctheight;
-            canvas.ToolTip = "Channel 0" + 7.ToString();
+            canvas.ToolTip = "Channel 07";
 
             canvas.Background = new SolidColorBrush(Colors.DimGray);
             tb = DrawChannelNumber("7", 0, 0);
@@ -797,17 +797,17 @@ namespace WPF_SignageUtility
             }
 
             rt = new Rectangle();
-            rt.Name = "rtChannel17_" + 8.ToString();
+            rt.Name = "rtChannel17_8";
             rt.Width = ctwidth;
             rt.Height = ctheight;
             rt.Stroke = new SolidColorBrush(Colors.Orange);
 
             canvas = new Canvas();
-            canvas.Name = "cvChannel17_" + 8.ToString();
+            canvas.Name = "cvChannel17_8";
             
             canvas.Width = ctwidth;
             canvas.Height = ctheight;
-            canvas.ToolTip = "Channel 0" + 8.ToString();
+            canvas.ToolTip = "Channel 08";
 
             canvas.Background = new SolidColorBrush(Colors.DimGray);
             tb = DrawChannelNumber("8", 0, 0);
